@@ -1,4 +1,4 @@
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 using Helpers.Enums;
 using log4net;
 using System;

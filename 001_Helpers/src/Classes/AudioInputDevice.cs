@@ -1,4 +1,4 @@
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 
 namespace Helpers.Classes
 {

@@ -1,7 +1,6 @@
 using System.Security.AccessControl;
 using System.Security.Principal;
 using log4net;
-using Nanoid;
 
 namespace Helpers.Classes;
 

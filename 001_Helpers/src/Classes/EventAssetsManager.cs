@@ -6,7 +6,7 @@ using System.Reflection;
 using Helpers.Classes.EventPreferences;
 using Helpers.Enums;
 using log4net;
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 
 namespace Helpers.Classes;
 

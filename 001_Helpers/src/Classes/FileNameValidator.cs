@@ -10,20 +10,20 @@ namespace Helpers.Classes
     /// </summary>
     public class FileNameValidator : ValidationRule
     {
-        public override ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
+        public override System.Windows.Controls.ValidationResult Validate(object value, System.Globalization.CultureInfo cultureInfo)
         {
             // A null or non-string value fails with the "enter a name" message.
             if (!(value is string str))
             {
-                return new ValidationResult(false, $"Enter Event Name");
+                return new System.Windows.Controls.ValidationResult(false, $"Enter Event Name");
             }
 
             if (IsInValidName(str))
             {
-                return new ValidationResult(false, $"Invalid Event Name");
+                return new System.Windows.Controls.ValidationResult(false, $"Invalid Event Name");
             }
 
-            return new ValidationResult(true, string.Empty);
+            return new System.Windows.Controls.ValidationResult(true, string.Empty);
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 using log4net;
 using Newtonsoft.Json;
-using NetVips;
 
 namespace Helpers.Classes
 {

@@ -1506,8 +1506,8 @@ namespace Helpers.Classes
 			// v7.1.0.0 - end
 
 			//v7.3.0.0
-			FacebookPageApprovalYesButtonText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultFacebookPageApprovalYesButtonText;
-			FacebookPageApprovalNoButtonText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultFacebookPageApprovalNoButtonText;
+			FacebookPageApprovalYesButtonText = Helpers.Localization.SettingsText.Instance.DefaultFacebookPageApprovalYesButtonText;
+			FacebookPageApprovalNoButtonText = Helpers.Localization.SettingsText.Instance.DefaultFacebookPageApprovalNoButtonText;
 
 			SelectedSharpenProfile = SharpenProfileForDropdown.StandardProfileName;
 

@@ -1,5 +1,4 @@
-using DigiCamControl.GlobalConstants;
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 using log4net;
 using Newtonsoft.Json;
 using System;

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 
 using System;
 using System.Collections.Generic;

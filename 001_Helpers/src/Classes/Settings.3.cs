@@ -1,6 +1,5 @@
 using Helpers.Classes.EventPreferences;
 using Helpers.Survey;
-using Helpers.Validators;
 using log4net;
 using Newtonsoft.Json;
 using System;
@@ -10,7 +9,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using Validation;
 
 namespace Helpers.Classes
 {
@@ -165,7 +163,7 @@ namespace Helpers.Classes
                 // This reads Settings.Instance rather than this object. On a Settings object that
                 // is not the current instance, the text describes the current instance's video
                 // size.
-                return dslrBooth.Localization.Classes.SettingsText.Instance.SettingsVideoLabel_W_width_H_height.Replace("{width}", Settings.Instance.VideoResolutionWidthAfterRotation.ToString(CultureInfo.InvariantCulture)).Replace("{height}", Settings.Instance.VideoResolutionHeightAfterRotation.ToString(CultureInfo.InvariantCulture));
+                return Helpers.Localization.SettingsText.Instance.SettingsVideoLabel_W_width_H_height.Replace("{width}", Settings.Instance.VideoResolutionWidthAfterRotation.ToString(CultureInfo.InvariantCulture)).Replace("{height}", Settings.Instance.VideoResolutionHeightAfterRotation.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -186,7 +184,7 @@ namespace Helpers.Classes
             {
                 // As with the video hint, the values come from Settings.Instance, not from this
                 // object.
-                return dslrBooth.Localization.Classes.SettingsText.Instance.SettingsVideoLabel_W_width_H_height.Replace("{width}", Settings.Instance.GifWidthAfterRotation.ToString(CultureInfo.InvariantCulture)).Replace("{height}", Settings.Instance.GifHeightAfterRotation.ToString(CultureInfo.InvariantCulture));
+                return Helpers.Localization.SettingsText.Instance.SettingsVideoLabel_W_width_H_height.Replace("{width}", Settings.Instance.GifWidthAfterRotation.ToString(CultureInfo.InvariantCulture)).Replace("{height}", Settings.Instance.GifHeightAfterRotation.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -207,7 +205,7 @@ namespace Helpers.Classes
             {
                 // The slow-mo and 360 hint uses the boomerang size from GifAndBoomerang on the
                 // current instance. It is null until Init has assigned it.
-                return dslrBooth.Localization.Classes.SettingsText.Instance.SettingsVideoLabel_W_width_H_height.Replace("{width}", Settings.Instance.GifAndBoomerang.BoomerangWidthAfterRotation.ToString(CultureInfo.InvariantCulture)).Replace("{height}", Settings.Instance.GifAndBoomerang.BoomerangHeightAfterRotation.ToString(CultureInfo.InvariantCulture));
+                return Helpers.Localization.SettingsText.Instance.SettingsVideoLabel_W_width_H_height.Replace("{width}", Settings.Instance.GifAndBoomerang.BoomerangWidthAfterRotation.ToString(CultureInfo.InvariantCulture)).Replace("{height}", Settings.Instance.GifAndBoomerang.BoomerangHeightAfterRotation.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -253,7 +251,7 @@ namespace Helpers.Classes
             {
                 // Shows the final video size after rotation. Pre-roll, post-roll and overlay media
                 // of a different size are cropped to it.
-                return dslrBooth.Localization.Classes.GlobalText.Instance.Warning_Message_Final_video_dimensions_will_be_videoResolutionWidth_x_videoResolutionHeight_Pre_roll_Post_roll_and_overlay_should_be_the_same_size_or_they_will_be_cropped.Replace("{videoResolutionWidth}", VideoResolutionWidthAfterRotation.ToString()).Replace("{videoResolutionHeight}", VideoResolutionHeightAfterRotation.ToString());
+                return Helpers.Localization.GlobalText.Instance.Warning_Message_Final_video_dimensions_will_be_videoResolutionWidth_x_videoResolutionHeight_Pre_roll_Post_roll_and_overlay_should_be_the_same_size_or_they_will_be_cropped.Replace("{videoResolutionWidth}", VideoResolutionWidthAfterRotation.ToString()).Replace("{videoResolutionHeight}", VideoResolutionHeightAfterRotation.ToString());
             }
         }
 
@@ -1182,8 +1180,8 @@ namespace Helpers.Classes
             IsBeautifyFilterEnabled = false;
             IsBeautifyFilterOnLiveViewEnabled = false;
             FlipHorizontal = false;
-            FacebookPageApprovalYesButtonText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultFacebookPageApprovalYesButtonText;
-            FacebookPageApprovalNoButtonText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultFacebookPageApprovalNoButtonText;
+            FacebookPageApprovalYesButtonText = Helpers.Localization.SettingsText.Instance.DefaultFacebookPageApprovalYesButtonText;
+            FacebookPageApprovalNoButtonText = Helpers.Localization.SettingsText.Instance.DefaultFacebookPageApprovalNoButtonText;
             // The sharpen profile default is the standard profile's name, stored as text rather
             // than as an object.
             SelectedSharpenProfile = SharpenProfileForDropdown.StandardProfileName;

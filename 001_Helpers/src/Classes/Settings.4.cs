@@ -8,7 +8,6 @@ using Helpers.Enums;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using WebServiceClasses.Classes;
 
 namespace Helpers.Classes
 {
@@ -286,77 +285,77 @@ namespace Helpers.Classes
         /// </summary>
         public void SetGuestFacingTextToDefaultValuesIfNecessary()
         {
-            if (string.IsNullOrEmpty(TextEnterEmail)) { TextEnterEmail = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextEnterEmail; }
-            if (string.IsNullOrEmpty(TextSendEmail)) { TextSendEmail = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextSendEmail; }
-            if (string.IsNullOrEmpty(TextPrinting)) { TextPrinting = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextPrinting; }
-            if (string.IsNullOrEmpty(TextHowManyCopies)) { TextHowManyCopies = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextHowManyCopies; }
-            if (string.IsNullOrEmpty(TextEnterPhoneNumber)) { TextEnterPhoneNumber = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextEnterPhoneNumber; }
-            if (string.IsNullOrEmpty(TextSendSMS)) { TextSendSMS = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextSendSMS; }
-            if (string.IsNullOrEmpty(TextScanWithYourMobilePhone)) { TextScanWithYourMobilePhone = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextScanWithYourMobilePhone; }
-            if (string.IsNullOrEmpty(TextBackButtonOnSurvey)) { TextBackButtonOnSurvey = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextBackButtonOnSurvey; }
-            if (string.IsNullOrEmpty(TextNextButtonOnSurvey)) { TextNextButtonOnSurvey = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextNextButtonOnSurvey; }
-            if (string.IsNullOrEmpty(TextFinishButtonOnSurvey)) { TextFinishButtonOnSurvey = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextFinishButtonOnSurvey; }
-            if (string.IsNullOrEmpty(TextDisclaimerHeader)) { TextDisclaimerHeader = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextDisclaimerHeader; }
-            if (string.IsNullOrEmpty(DisclaimerText)) { DisclaimerText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultDisclaimerText; }
-            if (string.IsNullOrEmpty(TextIAgree)) { TextIAgree = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextIAgree; }
-            if (string.IsNullOrEmpty(TextCancelSession)) { TextCancelSession = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextCancelSession; }
-            if (string.IsNullOrEmpty(TextChooseBackground)) { TextChooseBackground = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextChooseBackground; }
-            if (string.IsNullOrEmpty(TextSelectAnEffect)) { TextSelectAnEffect = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextSelectAnEffect; }
-            if (string.IsNullOrEmpty(textAutoFocus)) { textAutoFocus = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextAutoFocus; }
-            if (string.IsNullOrEmpty(textEmailQueued)) { textEmailQueued = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextEmailQueued; }
-            if (string.IsNullOrEmpty(textSmsQueued)) { textSmsQueued = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextSmsQueued; }
-            if (string.IsNullOrEmpty(TextWhatsAppQueued)) { TextWhatsAppQueued = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextWhatsAppQueued; }
-            if (string.IsNullOrEmpty(TextStart)) { TextStart = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextStart; }
-            if (string.IsNullOrEmpty(TextPrint)) { TextPrint = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextPrint; }
-            if (string.IsNullOrEmpty(TextEmail)) { TextEmail = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextEmail; }
-            if (string.IsNullOrEmpty(TextCopies)) { TextCopies = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextCopies; }
-            if (string.IsNullOrEmpty(TextConnectToWifi)) { TextConnectToWifi = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextConnectToWifi; }
-            if (string.IsNullOrEmpty(TextDeleteButtonOnDigitalProps)) { TextDeleteButtonOnDigitalProps = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextDeleteButtonOnDigitalProps; }
-            if (string.IsNullOrEmpty(TextNextButtonOnDigitalProps)) { TextNextButtonOnDigitalProps = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextNextButtonOnDigitalProps; }
-            if (string.IsNullOrEmpty(TextNextButtonOnTemplateSelection)) { TextNextButtonOnTemplateSelection = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextNextButtonOnTemplateSelection; }
-            if (string.IsNullOrEmpty(TextNextButtonOnChooseAnEffect)) { TextNextButtonOnChooseAnEffect = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextNextButtonOnChooseAnEffect; }
-            if (string.IsNullOrEmpty(TextSendWhatsApp)) { TextSendWhatsApp = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextSendWhatsApp; }
-            if (string.IsNullOrEmpty(TextSms)) { TextSms = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextSms; }
-            if (string.IsNullOrEmpty(TextWhatsApp)) { TextWhatsApp = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextWhatsApp; }
-            if (string.IsNullOrEmpty(TextTwitter)) { TextTwitter = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextTwitter; }
-            if (string.IsNullOrEmpty(TextScanQR)) { TextScanQR = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextScanQR; }
-            if (string.IsNullOrEmpty(TextDone)) { TextDone = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextDone; }
-            if (string.IsNullOrEmpty(TextProcessingVideo)) { TextProcessingVideo = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextProcessingVideo; }
-            if (string.IsNullOrEmpty(TextPhoto)) { TextPhoto = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextPhoto; }
-            if (string.IsNullOrEmpty(TextPhotos)) { TextPhotos = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextPhotos; }
-            if (string.IsNullOrEmpty(TextSlowMoOr360)) { TextSlowMoOr360 = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextSlowMoOr360; }
-            if (string.IsNullOrEmpty(TextGIF)) { TextGIF = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextGIF; }
+            if (string.IsNullOrEmpty(TextEnterEmail)) { TextEnterEmail = Helpers.Localization.SettingsText.Instance.DefaultTextEnterEmail; }
+            if (string.IsNullOrEmpty(TextSendEmail)) { TextSendEmail = Helpers.Localization.SettingsText.Instance.DefaultTextSendEmail; }
+            if (string.IsNullOrEmpty(TextPrinting)) { TextPrinting = Helpers.Localization.SettingsText.Instance.DefaultTextPrinting; }
+            if (string.IsNullOrEmpty(TextHowManyCopies)) { TextHowManyCopies = Helpers.Localization.SettingsText.Instance.DefaultTextHowManyCopies; }
+            if (string.IsNullOrEmpty(TextEnterPhoneNumber)) { TextEnterPhoneNumber = Helpers.Localization.SettingsText.Instance.DefaultTextEnterPhoneNumber; }
+            if (string.IsNullOrEmpty(TextSendSMS)) { TextSendSMS = Helpers.Localization.SettingsText.Instance.DefaultTextSendSMS; }
+            if (string.IsNullOrEmpty(TextScanWithYourMobilePhone)) { TextScanWithYourMobilePhone = Helpers.Localization.SettingsText.Instance.DefaultTextScanWithYourMobilePhone; }
+            if (string.IsNullOrEmpty(TextBackButtonOnSurvey)) { TextBackButtonOnSurvey = Helpers.Localization.SettingsText.Instance.DefaultTextBackButtonOnSurvey; }
+            if (string.IsNullOrEmpty(TextNextButtonOnSurvey)) { TextNextButtonOnSurvey = Helpers.Localization.SettingsText.Instance.DefaultTextNextButtonOnSurvey; }
+            if (string.IsNullOrEmpty(TextFinishButtonOnSurvey)) { TextFinishButtonOnSurvey = Helpers.Localization.SettingsText.Instance.DefaultTextFinishButtonOnSurvey; }
+            if (string.IsNullOrEmpty(TextDisclaimerHeader)) { TextDisclaimerHeader = Helpers.Localization.SettingsText.Instance.DefaultTextDisclaimerHeader; }
+            if (string.IsNullOrEmpty(DisclaimerText)) { DisclaimerText = Helpers.Localization.SettingsText.Instance.DefaultDisclaimerText; }
+            if (string.IsNullOrEmpty(TextIAgree)) { TextIAgree = Helpers.Localization.SettingsText.Instance.DefaultTextIAgree; }
+            if (string.IsNullOrEmpty(TextCancelSession)) { TextCancelSession = Helpers.Localization.SettingsText.Instance.DefaultTextCancelSession; }
+            if (string.IsNullOrEmpty(TextChooseBackground)) { TextChooseBackground = Helpers.Localization.SettingsText.Instance.DefaultTextChooseBackground; }
+            if (string.IsNullOrEmpty(TextSelectAnEffect)) { TextSelectAnEffect = Helpers.Localization.SettingsText.Instance.DefaultTextSelectAnEffect; }
+            if (string.IsNullOrEmpty(textAutoFocus)) { textAutoFocus = Helpers.Localization.SettingsText.Instance.DefaultTextAutoFocus; }
+            if (string.IsNullOrEmpty(textEmailQueued)) { textEmailQueued = Helpers.Localization.SettingsText.Instance.DefaultTextEmailQueued; }
+            if (string.IsNullOrEmpty(textSmsQueued)) { textSmsQueued = Helpers.Localization.SettingsText.Instance.DefaultTextSmsQueued; }
+            if (string.IsNullOrEmpty(TextWhatsAppQueued)) { TextWhatsAppQueued = Helpers.Localization.SettingsText.Instance.DefaultTextWhatsAppQueued; }
+            if (string.IsNullOrEmpty(TextStart)) { TextStart = Helpers.Localization.SettingsText.Instance.DefaultTextStart; }
+            if (string.IsNullOrEmpty(TextPrint)) { TextPrint = Helpers.Localization.SettingsText.Instance.DefaultTextPrint; }
+            if (string.IsNullOrEmpty(TextEmail)) { TextEmail = Helpers.Localization.SettingsText.Instance.DefaultTextEmail; }
+            if (string.IsNullOrEmpty(TextCopies)) { TextCopies = Helpers.Localization.SettingsText.Instance.DefaultTextCopies; }
+            if (string.IsNullOrEmpty(TextConnectToWifi)) { TextConnectToWifi = Helpers.Localization.SettingsText.Instance.DefaultTextConnectToWifi; }
+            if (string.IsNullOrEmpty(TextDeleteButtonOnDigitalProps)) { TextDeleteButtonOnDigitalProps = Helpers.Localization.SettingsText.Instance.DefaultTextDeleteButtonOnDigitalProps; }
+            if (string.IsNullOrEmpty(TextNextButtonOnDigitalProps)) { TextNextButtonOnDigitalProps = Helpers.Localization.SettingsText.Instance.DefaultTextNextButtonOnDigitalProps; }
+            if (string.IsNullOrEmpty(TextNextButtonOnTemplateSelection)) { TextNextButtonOnTemplateSelection = Helpers.Localization.SettingsText.Instance.DefaultTextNextButtonOnTemplateSelection; }
+            if (string.IsNullOrEmpty(TextNextButtonOnChooseAnEffect)) { TextNextButtonOnChooseAnEffect = Helpers.Localization.SettingsText.Instance.DefaultTextNextButtonOnChooseAnEffect; }
+            if (string.IsNullOrEmpty(TextSendWhatsApp)) { TextSendWhatsApp = Helpers.Localization.SettingsText.Instance.DefaultTextSendWhatsApp; }
+            if (string.IsNullOrEmpty(TextSms)) { TextSms = Helpers.Localization.SettingsText.Instance.DefaultTextSms; }
+            if (string.IsNullOrEmpty(TextWhatsApp)) { TextWhatsApp = Helpers.Localization.SettingsText.Instance.DefaultTextWhatsApp; }
+            if (string.IsNullOrEmpty(TextTwitter)) { TextTwitter = Helpers.Localization.SettingsText.Instance.DefaultTextTwitter; }
+            if (string.IsNullOrEmpty(TextScanQR)) { TextScanQR = Helpers.Localization.SettingsText.Instance.DefaultTextScanQR; }
+            if (string.IsNullOrEmpty(TextDone)) { TextDone = Helpers.Localization.SettingsText.Instance.DefaultTextDone; }
+            if (string.IsNullOrEmpty(TextProcessingVideo)) { TextProcessingVideo = Helpers.Localization.SettingsText.Instance.DefaultTextProcessingVideo; }
+            if (string.IsNullOrEmpty(TextPhoto)) { TextPhoto = Helpers.Localization.SettingsText.Instance.DefaultTextPhoto; }
+            if (string.IsNullOrEmpty(TextPhotos)) { TextPhotos = Helpers.Localization.SettingsText.Instance.DefaultTextPhotos; }
+            if (string.IsNullOrEmpty(TextSlowMoOr360)) { TextSlowMoOr360 = Helpers.Localization.SettingsText.Instance.DefaultTextSlowMoOr360; }
+            if (string.IsNullOrEmpty(TextGIF)) { TextGIF = Helpers.Localization.SettingsText.Instance.DefaultTextGIF; }
             // The print-only label reuses the default text of the Print button.
-            if (string.IsNullOrEmpty(TextPrintOnly)) { TextPrintOnly = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextPrint; }
-            if (string.IsNullOrEmpty(TextPrintAndGIF)) { TextPrintAndGIF = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextPrintAndGIF; }
-            if (string.IsNullOrEmpty(TextVideo)) { TextVideo = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextVideo; }
-            if (string.IsNullOrEmpty(TextNext)) { TextNext = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextNext; }
-            if (string.IsNullOrEmpty(TextThankYou)) { TextThankYou = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextThankYou; }
-            if (string.IsNullOrEmpty(TextContinueOnBooth)) { TextContinueOnBooth = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextContinueOnBooth; }
-            if (string.IsNullOrEmpty(TextPleaseScanTheQRCodeAgain)) { TextPleaseScanTheQRCodeAgain = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextPleaseScanTheQRCodeAgain; }
-            if (string.IsNullOrEmpty(TextAnotherDeviceHasStartedASession)) { TextAnotherDeviceHasStartedASession = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextAnotherDeviceHasStartedASession; }
-            if (string.IsNullOrEmpty(TextSkipButton)) { TextSkipButton = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextSkipButton; }
-            if (string.IsNullOrEmpty(TextQuestionOnSurvey)) { TextQuestionOnSurvey = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextQuestionOnSurvey; }
-            if (string.IsNullOrEmpty(TextDownloadingVideo)) { TextDownloadingVideo = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextDownloadingVideo; }
-            if (string.IsNullOrEmpty(ChooseTemplateText)) { ChooseTemplateText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultChooseTemplateText; }
-            if (string.IsNullOrEmpty(ChooseEffectText)) { ChooseEffectText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultChooseEffectText; }
-            if (string.IsNullOrEmpty(TextClearSignature)) { TextClearSignature = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextClearSignature; }
-            if (string.IsNullOrEmpty(TextAcceptSignature)) { TextAcceptSignature = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextAcceptSignature; }
-            if (string.IsNullOrEmpty(TextAreaToSign)) { TextAreaToSign = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextAreaToSign; }
-            if (string.IsNullOrEmpty(TextFinish)) { TextFinish = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextFinish; }
-            if (string.IsNullOrEmpty(TextLock)) { TextLock = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextLock; }
-            if (string.IsNullOrEmpty(TextStartSessionOnBoothGuestControl)) { TextStartSessionOnBoothGuestControl = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextStartSessionOnBoothGuestControl; }
-            if (string.IsNullOrEmpty(TextScanWithYourCameraAppToControlFromYourPhone)) { TextScanWithYourCameraAppToControlFromYourPhone = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextScanWithYourCameraAppToControlFromYourPhone; }
-            if (string.IsNullOrEmpty(TextNextButtonOnGreenScreenBackgroundSelection)) { TextNextButtonOnGreenScreenBackgroundSelection = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextNextButtonOnGreenScreenBackgroundSelection; }
-            if (string.IsNullOrEmpty(TextRetake)) { TextRetake = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextRetake; }
-            if (string.IsNullOrEmpty(TextDeleteSessionConfirmation)) { TextDeleteSessionConfirmation = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextDeleteSessionConfirmation; }
-            if (string.IsNullOrEmpty(TextDeleteSessionConfirmationYesButton)) { TextDeleteSessionConfirmationYesButton = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextDeleteSessionConfirmationYesButton; }
-            if (string.IsNullOrEmpty(TextDeleteSessionConfirmationNoButton)) { TextDeleteSessionConfirmationNoButton = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextDeleteSessionConfirmationNoButton; }
-            if (string.IsNullOrEmpty(TextRecording)) { TextRecording = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextRecording; }
-            if (string.IsNullOrEmpty(TextDownloading)) { TextDownloading = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextDownloading; }
-            if (string.IsNullOrEmpty(TextProcessing)) { TextProcessing = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextProcessing; }
-            if (string.IsNullOrEmpty(TextConnectingToGoPro)) { TextConnectingToGoPro = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextConnectingToGoPro; }
-            if (string.IsNullOrEmpty(SmsMessage)) { SmsMessage = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultSmsMessage; }
+            if (string.IsNullOrEmpty(TextPrintOnly)) { TextPrintOnly = Helpers.Localization.SettingsText.Instance.DefaultTextPrint; }
+            if (string.IsNullOrEmpty(TextPrintAndGIF)) { TextPrintAndGIF = Helpers.Localization.SettingsText.Instance.DefaultTextPrintAndGIF; }
+            if (string.IsNullOrEmpty(TextVideo)) { TextVideo = Helpers.Localization.SettingsText.Instance.DefaultTextVideo; }
+            if (string.IsNullOrEmpty(TextNext)) { TextNext = Helpers.Localization.SettingsText.Instance.DefaultTextNext; }
+            if (string.IsNullOrEmpty(TextThankYou)) { TextThankYou = Helpers.Localization.SettingsText.Instance.DefaultTextThankYou; }
+            if (string.IsNullOrEmpty(TextContinueOnBooth)) { TextContinueOnBooth = Helpers.Localization.SettingsText.Instance.DefaultTextContinueOnBooth; }
+            if (string.IsNullOrEmpty(TextPleaseScanTheQRCodeAgain)) { TextPleaseScanTheQRCodeAgain = Helpers.Localization.SettingsText.Instance.DefaultTextPleaseScanTheQRCodeAgain; }
+            if (string.IsNullOrEmpty(TextAnotherDeviceHasStartedASession)) { TextAnotherDeviceHasStartedASession = Helpers.Localization.SettingsText.Instance.DefaultTextAnotherDeviceHasStartedASession; }
+            if (string.IsNullOrEmpty(TextSkipButton)) { TextSkipButton = Helpers.Localization.SettingsText.Instance.DefaultTextSkipButton; }
+            if (string.IsNullOrEmpty(TextQuestionOnSurvey)) { TextQuestionOnSurvey = Helpers.Localization.SettingsText.Instance.DefaultTextQuestionOnSurvey; }
+            if (string.IsNullOrEmpty(TextDownloadingVideo)) { TextDownloadingVideo = Helpers.Localization.SettingsText.Instance.DefaultTextDownloadingVideo; }
+            if (string.IsNullOrEmpty(ChooseTemplateText)) { ChooseTemplateText = Helpers.Localization.SettingsText.Instance.DefaultChooseTemplateText; }
+            if (string.IsNullOrEmpty(ChooseEffectText)) { ChooseEffectText = Helpers.Localization.SettingsText.Instance.DefaultChooseEffectText; }
+            if (string.IsNullOrEmpty(TextClearSignature)) { TextClearSignature = Helpers.Localization.SettingsText.Instance.DefaultTextClearSignature; }
+            if (string.IsNullOrEmpty(TextAcceptSignature)) { TextAcceptSignature = Helpers.Localization.SettingsText.Instance.DefaultTextAcceptSignature; }
+            if (string.IsNullOrEmpty(TextAreaToSign)) { TextAreaToSign = Helpers.Localization.SettingsText.Instance.DefaultTextAreaToSign; }
+            if (string.IsNullOrEmpty(TextFinish)) { TextFinish = Helpers.Localization.SettingsText.Instance.DefaultTextFinish; }
+            if (string.IsNullOrEmpty(TextLock)) { TextLock = Helpers.Localization.SettingsText.Instance.DefaultTextLock; }
+            if (string.IsNullOrEmpty(TextStartSessionOnBoothGuestControl)) { TextStartSessionOnBoothGuestControl = Helpers.Localization.SettingsText.Instance.DefaultTextStartSessionOnBoothGuestControl; }
+            if (string.IsNullOrEmpty(TextScanWithYourCameraAppToControlFromYourPhone)) { TextScanWithYourCameraAppToControlFromYourPhone = Helpers.Localization.SettingsText.Instance.DefaultTextScanWithYourCameraAppToControlFromYourPhone; }
+            if (string.IsNullOrEmpty(TextNextButtonOnGreenScreenBackgroundSelection)) { TextNextButtonOnGreenScreenBackgroundSelection = Helpers.Localization.SettingsText.Instance.DefaultTextNextButtonOnGreenScreenBackgroundSelection; }
+            if (string.IsNullOrEmpty(TextRetake)) { TextRetake = Helpers.Localization.SettingsText.Instance.DefaultTextRetake; }
+            if (string.IsNullOrEmpty(TextDeleteSessionConfirmation)) { TextDeleteSessionConfirmation = Helpers.Localization.SettingsText.Instance.DefaultTextDeleteSessionConfirmation; }
+            if (string.IsNullOrEmpty(TextDeleteSessionConfirmationYesButton)) { TextDeleteSessionConfirmationYesButton = Helpers.Localization.SettingsText.Instance.DefaultTextDeleteSessionConfirmationYesButton; }
+            if (string.IsNullOrEmpty(TextDeleteSessionConfirmationNoButton)) { TextDeleteSessionConfirmationNoButton = Helpers.Localization.SettingsText.Instance.DefaultTextDeleteSessionConfirmationNoButton; }
+            if (string.IsNullOrEmpty(TextRecording)) { TextRecording = Helpers.Localization.SettingsText.Instance.DefaultTextRecording; }
+            if (string.IsNullOrEmpty(TextDownloading)) { TextDownloading = Helpers.Localization.SettingsText.Instance.DefaultTextDownloading; }
+            if (string.IsNullOrEmpty(TextProcessing)) { TextProcessing = Helpers.Localization.SettingsText.Instance.DefaultTextProcessing; }
+            if (string.IsNullOrEmpty(TextConnectingToGoPro)) { TextConnectingToGoPro = Helpers.Localization.SettingsText.Instance.DefaultTextConnectingToGoPro; }
+            if (string.IsNullOrEmpty(SmsMessage)) { SmsMessage = Helpers.Localization.SettingsText.Instance.DefaultSmsMessage; }
             if (SmsSettings == null) { SmsSettings = new SmsSettings(); }
             // Only null gets the default country code "1". An empty code that was saved on purpose
             // is kept.
@@ -364,14 +363,14 @@ namespace Helpers.Classes
             if (EmailSettings == null) { EmailSettings = new EmailSettings(); }
             // Email settings are created above if they were null, so these lookups always have an
             // object to read.
-            if (string.IsNullOrEmpty(EmailSettings.DefaultBody)) { EmailSettings.DefaultBody = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultEmailSettingsDefaultBody; }
-            if (string.IsNullOrEmpty(EmailSettings.DefaultSubject)) { EmailSettings.DefaultSubject = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultEmailSettingsDefaultSubject; }
-            if (string.IsNullOrEmpty(FacebookPageApprovalText)) { FacebookPageApprovalText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultFacebookPageApprovalText; }
-            if (string.IsNullOrEmpty(FacebookPageApprovalYesButtonText)) { FacebookPageApprovalYesButtonText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultFacebookPageApprovalYesButtonText; }
-            if (string.IsNullOrEmpty(FacebookPageApprovalNoButtonText)) { FacebookPageApprovalNoButtonText = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultFacebookPageApprovalNoButtonText; }
+            if (string.IsNullOrEmpty(EmailSettings.DefaultBody)) { EmailSettings.DefaultBody = Helpers.Localization.SettingsText.Instance.DefaultEmailSettingsDefaultBody; }
+            if (string.IsNullOrEmpty(EmailSettings.DefaultSubject)) { EmailSettings.DefaultSubject = Helpers.Localization.SettingsText.Instance.DefaultEmailSettingsDefaultSubject; }
+            if (string.IsNullOrEmpty(FacebookPageApprovalText)) { FacebookPageApprovalText = Helpers.Localization.SettingsText.Instance.DefaultFacebookPageApprovalText; }
+            if (string.IsNullOrEmpty(FacebookPageApprovalYesButtonText)) { FacebookPageApprovalYesButtonText = Helpers.Localization.SettingsText.Instance.DefaultFacebookPageApprovalYesButtonText; }
+            if (string.IsNullOrEmpty(FacebookPageApprovalNoButtonText)) { FacebookPageApprovalNoButtonText = Helpers.Localization.SettingsText.Instance.DefaultFacebookPageApprovalNoButtonText; }
 
 
-            if (string.IsNullOrEmpty(WhatsAppMessage)) { WhatsAppMessage = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultWhatsAppMessage; }
+            if (string.IsNullOrEmpty(WhatsAppMessage)) { WhatsAppMessage = Helpers.Localization.SettingsText.Instance.DefaultWhatsAppMessage; }
             // A missing lock-screen section is created with its default text.
             if (AppSettings.LockScreenSettings == null)
             {

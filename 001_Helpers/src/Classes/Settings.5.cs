@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 using Helpers;
 using Helpers.Classes;
 using Helpers.Classes.EventPreferences;

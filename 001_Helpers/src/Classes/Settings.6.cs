@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 using Helpers.Enums;
 
 using XmlAttributeOverrides = System.Xml.Serialization.XmlAttributeOverrides;

@@ -24,8 +24,8 @@ namespace Helpers.Classes
             string actualSettingsFileName = Path.GetFileName(this.SettingsFileFullPath);
             // An explicit event name wins. Otherwise the name comes from the settings file name,
             // so renaming the file changes the synced name of an unnamed event.
-            string eventName = !string.IsNullOrEmpty(this.Name) ? this.Name : this.GetEventNameFromSettingsFileName(actualSettingsFileName);
-            string deviceId = this.DeviceId.Value();
+            string eventName = !string.IsNullOrEmpty(this.Name) ? this.Name : GetEventNameFromSettingsFileName(actualSettingsFileName);
+            string deviceId = DeviceId.Value();
             string eventId = this.Id;
             FileInfo settingsFileInfo = new FileInfo(this.SettingsFileFullPath);
 
@@ -38,7 +38,7 @@ namespace Helpers.Classes
                 settingsFileInfo.LastWriteTimeUtc.ToString("yyyy-MM-ddTHH:mm:ss'Z'", CultureInfo.InvariantCulture);
             // The schema version depends on the version already in the cloud, when there is one,
             // so that version number has to be resolved before the object is built.
-            int eventSchemaVersion = this.ResolveEventSchemaVersionToWrite(currentCloudEventPreferences?.Version);
+            int eventSchemaVersion = ResolveEventSchemaVersionToWrite(currentCloudEventPreferences?.Version);
 
             // Begin with the top level values on the LBEventPreferences dictionary
             LBEventPreferences lbEventPreferences = new LBEventPreferences()
@@ -396,7 +396,7 @@ namespace Helpers.Classes
             // manager, not from a stored list. Assets with an empty id, or whose URI comes back
             // empty, are skipped.
             List<Asset> customColorCubeFileAssets =
-                this.EventAssetsManager.GetAssetsByType(this.Id, BoothAssetTypeEnum.LUTFile, "*.cube");
+                EventAssetsManager.GetAssetsByType(this.Id, BoothAssetTypeEnum.LUTFile, "*.cube");
             foreach (Asset customColorCubeFileAsset in customColorCubeFileAssets)
             {
                 if (!string.IsNullOrEmpty(customColorCubeFileAsset.Id))
@@ -556,19 +556,19 @@ namespace Helpers.Classes
                 switch (surveyQuestion.QuestionType)
                 {
                     case QuestionType.ShortAnswer:
-                        lbQuestion.Type = this.SurveyQuestionTypeShortAnswer;
+                        lbQuestion.Type = SurveyQuestionTypeShortAnswer;
                         break;
                     case QuestionType.LongAnswer:
-                        lbQuestion.Type = this.SurveyQuestionTypeLongAnswer;
+                        lbQuestion.Type = SurveyQuestionTypeLongAnswer;
                         break;
                     case QuestionType.MultipleChoice:
-                        lbQuestion.Type = this.SurveyQuestionTypeMultipleChoice;
+                        lbQuestion.Type = SurveyQuestionTypeMultipleChoice;
                         break;
                     case QuestionType.Email:
-                        lbQuestion.Type = this.SurveyQuestionTypeEmail;
+                        lbQuestion.Type = SurveyQuestionTypeEmail;
                         break;
                     case QuestionType.Phone:
-                        lbQuestion.Type = this.SurveyQuestionTypePhone;
+                        lbQuestion.Type = SurveyQuestionTypePhone;
                         break;
                 }
 
@@ -694,7 +694,7 @@ namespace Helpers.Classes
             // A null WhatsApp label falls back to the localized default text, so the cloud never
             // receives null for this label.
             lbEventPreferences.Config.GuestUserInterface.Labels.TextWhatsApp =
-                this.TextWhatsApp ?? dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextWhatsApp;
+                this.TextWhatsApp ?? Helpers.Localization.SettingsText.Instance.DefaultTextWhatsApp;
             lbEventPreferences.Config.GuestUserInterface.Labels.TextTwitter = this.TextTwitter;
 
             lbEventPreferences.Config.GuestUserInterface.Labels.TextScanQR = this.TextScanQR;

@@ -1,4 +1,3 @@
-using Helpers.Helpers.Managers;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,14 +5,12 @@ using System.Linq;
 using System.Xml.Serialization;
 using Helpers.Enums;
 using System.Windows.Media;
-using Helpers.Constants;
 using System.Security.Cryptography;
-using Validation;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using Helpers.Classes.EventPreferences;
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 using Timer = System.Threading.Timer;
 using System.Data.Common;
 using static Helpers.Classes.EventPreferences.LBEventPreferences;
@@ -555,7 +552,7 @@ namespace Helpers.Classes
             this.TextNextButtonOnChooseAnEffect = eventPreferences.Config.GuestUserInterface.Labels.TextNextButtonOnChooseAnEffect;
             this.TextSendWhatsApp = eventPreferences.Config.GuestUserInterface.Labels.TextSendWhatsApp;
             this.TextSms = eventPreferences.Config.GuestUserInterface.Labels.TextSms;
-            this.TextWhatsApp = eventPreferences.Config.GuestUserInterface.Labels.TextWhatsApp ?? dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextWhatsApp;
+            this.TextWhatsApp = eventPreferences.Config.GuestUserInterface.Labels.TextWhatsApp ?? Helpers.Localization.SettingsText.Instance.DefaultTextWhatsApp;
             this.TextTwitter = eventPreferences.Config.GuestUserInterface.Labels.TextTwitter;
             this.TextScanQR = eventPreferences.Config.GuestUserInterface.Labels.TextScanQR;
             this.TextDone = eventPreferences.Config.GuestUserInterface.Labels.TextDone;
@@ -661,7 +658,7 @@ namespace Helpers.Classes
             var textCopies = eventPreferences.Config.PrintSettings.TextCopies ?? eventPreferences.Config.GuestUserInterface.Labels.TextCopies;
             if (!string.IsNullOrEmpty(textCopies))
                 this.TextCopies = textCopies;
-            else this.TextCopies = dslrBooth.Localization.Classes.SettingsText.Instance.DefaultTextCopies;
+            else this.TextCopies = Helpers.Localization.SettingsText.Instance.DefaultTextCopies;
 
 
         }

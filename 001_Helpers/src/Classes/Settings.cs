@@ -1,9 +1,7 @@
 namespace Helpers.Classes
 {
-    using Helpers.Colours;
     using Helpers.Converters;
     using Helpers.Enums;
-    using Helpers.Facebook;
     using Microsoft.Win32;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
@@ -233,23 +231,6 @@ namespace Helpers.Classes
         string _videoOverlay;
         VirtualKeyboardOptionEnum _selectedVirtualKeyboardOption;
         [JsonIgnore] string _selectedSharpenProfile;
-        double _boomerangLength;
-        VideoResolutionEnum _videoResolution;
-        int _videoResolutionHeight;
-        int _videoResolutionWidth;
-        string _startScreenTemplateId;
-        string _captureScreenTemplateId;
-        string _sharingScreenTemplateId;
-        bool _isReverseVideoEnabled;
-        bool _flipHorizontal;
-        bool _isStartCaptureWhenMotionIsDetectedEnabled;
-        bool _is360SlowMotionVideoTypeSelected;
-        string _triggerapplication;
-        string _triggerUrl;
-        bool _isFlashScreenEnabled;
-        SettingsGifAndBoomerang _gifAndBoomerang;
-        SettingsPayments _payments;
-        bool _enableUpload;
         bool _showThumbs;
         string _selectedEffect;
         string _textNext;
@@ -262,8 +243,6 @@ namespace Helpers.Classes
         bool _GIFOptionTextVisibility;
         int _thumbnailLocationIndex;
         AsyncObservableCollection<EffectData> _availableEffects;
-        GreenScreenSettings _greenScreenSettings;
-        GreenScreenSettings _liveGreenScreenSettings;
         int _greenScreenSize;
         bool _liveViewStartScreen;
         int _liveViewRotation;
@@ -278,33 +257,13 @@ namespace Helpers.Classes
         bool _facebookPageRequireApproval;
         string _facebookPageApprovalText;
         AsyncObservableCollection<string> _gifOverlays;
-        AsyncObservableCollection<Helpers.Survey.SurveyQuestion> _surveyQuestions;
-        bool _surveyEnabled;
         int _gifNumberPhotos;
-        int _gifDelayBetweenFrames;
-        int _boomerangDelayBetweenFrames;
-        GifModeEnum _GifSize;
         int _GifWidth;
         int _GifHeight;
         bool _enableWebcam;
-        bool _disclaimerDisplay;
-        string _disclaimerText;
         string _textClearSignature;
         string _textAcceptSignature;
         string _textAreaToSign;
-        SettingVirtualAttendant _virtualAttendant;
-        bool _isRetakeButtonEnabled;
-        string _startScreenImageAssetId;
-        string _sayCheeseImageAssetId;
-        string _videoMp3SoundTrackAssetId;
-        string _preRollVideoAssetId;
-        string _postRollVideoAssetId;
-        string _videoOverlayAssetId;
-        string _watermarkAssetId;
-        List<string> _gifOverlayAssetIds;
-        string _digitalPropsStyle;
-        bool _isUploadOriginalPhotosEnabled;
-        bool _isSkipSharingScreenEnabled;
 
         public int SchemaVersion { get; set; } // Version to identify potential breaking changes in settings
 

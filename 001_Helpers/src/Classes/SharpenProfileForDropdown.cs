@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 using Helpers.Enums;
 
 namespace Helpers.Classes

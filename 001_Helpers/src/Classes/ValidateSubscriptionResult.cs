@@ -1,4 +1,3 @@
-using DigiCamControl.GlobalConstants;
 using log4net;
 using System;
 using System.Reflection;

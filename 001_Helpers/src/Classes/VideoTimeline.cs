@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Helpers.Classes.EventPreferences;
-using dslrBooth.Localization.Classes;
+using Helpers.Localization;
 
 namespace Helpers.Classes;
 

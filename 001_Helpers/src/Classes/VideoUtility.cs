@@ -4,13 +4,11 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Management;
 using System.Security.Cryptography;
 using System.Windows.Media;
 using Helpers.Enums;
 using Newtonsoft.Json;
-using dslrBooth.Localization.Classes;
-using Validation;
+using Helpers.Localization;
 
 namespace Helpers.Classes
 {
@@ -1297,7 +1295,7 @@ namespace Helpers.Classes
 			string fpsString = videoInfo.FramesPerSecond.ToString(CultureInfo.InvariantCulture);
 
 			// vidstabtransform reads a transform file produced by an earlier detect pass. The
-			// executor is given transformsFolder, presumably as its working directory, so the file
+			// executor is given transformsFolder as its working directory, so the file
 			// is found there.
 			var vidstabCommand = stabilizeVideo ? "vidstabtransform," : string.Empty;
 

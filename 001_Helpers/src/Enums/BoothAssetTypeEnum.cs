@@ -31,5 +31,8 @@ public enum BoothAssetTypeEnum
     /// <summary>
     /// New members need new explicit numbers that are not already in use.
     /// </summary>
-    AIPortraitReferenceImage = 23 // Booth-level active AI reference image
+    AIPortraitReferenceImage = 23, // Booth-level active AI reference image
+    GalleryAssetBannerImage = 24,
+    GalleryAssetBreadCrumbProductLogoAndBackdropImage = 25,
+    Specific = 26
 }

@@ -64,7 +64,7 @@ public class SurveyQuestion : BaseClass
     }
 
     [JsonIgnore]
-    public string TitleInSettings => dslrBooth.Localization.Classes.SettingsText.Instance.SettingsSurveyLabel_Question_number.Replace("{number}", Position.ToString());
+    public string TitleInSettings => Helpers.Localization.SettingsText.Instance.SettingsSurveyLabel_Question_number.Replace("{number}", Position.ToString());
 
     public int Position
     {

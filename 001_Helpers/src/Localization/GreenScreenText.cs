@@ -1,0 +1,7 @@
+namespace Helpers.Localization
+{
+    public class GreenScreenText : LocalizedText
+    {
+        public static GreenScreenText Instance { get; } = new GreenScreenText();
+    }
+}

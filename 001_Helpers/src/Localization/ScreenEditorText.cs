@@ -1,0 +1,7 @@
+namespace Helpers.Localization
+{
+    public class ScreenEditorText : LocalizedText
+    {
+        public static ScreenEditorText Instance { get; } = new ScreenEditorText();
+    }
+}
