@@ -12,7 +12,7 @@ count() { # adds up "Passed: N" / "Failed: N" from dotnet test, "Total: N, Error
 }
 
 # net10.0-windows test projects run under dotnet test.
-for proj in tests/RentaVel.Tests; do
+for proj in tests/RentaVel.Tests tests/Helpers.Tests; do
     dotnet test "$proj" -c Release --no-build 2>&1 | tee /tmp/test-run.log; [ "${PIPESTATUS[0]}" = 0 ] || status=1
     count /tmp/test-run.log
 done

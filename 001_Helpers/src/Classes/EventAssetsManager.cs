@@ -430,7 +430,7 @@ public class EventAssetsManager
             return null;
         }
 
-        if (assetType == BoothAssetTypeEnum.MediaForVirtualAttendant && Asset.IsAssetV7IdForVirtualAttendantBuiltInAsset(oldAssetId))
+        if (assetType == BoothAssetTypeEnum.MediaForVirtualAttendant && (Asset.IsAssetV7IdForVirtualAttendantBuiltInAsset(oldAssetId) || EventAsset.IsAssetIdForVirtualAttendantBuiltInAsset(oldAssetId)))
         {
             return oldAssetId;
         }
