@@ -1,7 +1,5 @@
 using System.Text.Json;
 using System.Collections.Concurrent;
-using CameraControlApp.Core;
-using CameraControlApp.Models;
 using DalleVik.Core;
 
 namespace DalleVik;
@@ -22,7 +20,7 @@ public class Program
     public static async Task Main(string[] args)
     {
         // Ensure Console.Out is properly configured for JSON UTF-8 communication
-        Console.OutputEncoding = System.Text.Encoding.UTF8;
+        Console.OutputEncoding = new System.Text.UTF8Encoding(false);
 
         // Verification switches print one JSON line and exit without starting the camera manager;
         // only the first argument is examined.

@@ -1,4 +1,4 @@
-using CameraControl.Devices;
+using NikonControl.Devices;
 using CameraControl.Drivers;
 using PortableDeviceLib;
 

@@ -105,7 +105,7 @@ public static class PtpConflictResolver
     public static IReadOnlyList<string> ReleaseCompetingProcesses(int waitMsAfterKill = 300)
     {
         var stopped = new List<string>();
-        var selfPid = Environment.ProcessId;
+        var selfPid = Process.GetCurrentProcess().Id;
 
         Process[] processes;
         try
@@ -139,8 +139,8 @@ public static class PtpConflictResolver
                 }
 
                 pid = proc.Id;
-                // Kills the whole tree so child helpers cannot keep holding the USB interface.
-                proc.Kill(entireProcessTree: true);
+                // .NET Framework has no tree kill: only the process itself is stopped.
+                proc.Kill();
                 try
                 {
                     proc.WaitForExit(1500);

@@ -451,10 +451,8 @@ namespace CameraControl.Core
 
             // Example: "Nikon DSC D850" becomes "D850" once the words are removed and the result
             // is trimmed.
-            var normalized = model
-                .Replace("Nikon", "", StringComparison.OrdinalIgnoreCase)
-                .Replace("Corporation", "", StringComparison.OrdinalIgnoreCase)
-                .Replace("DSC", "", StringComparison.OrdinalIgnoreCase)
+            var normalized = System.Text.RegularExpressions.Regex
+                .Replace(model, "Nikon|Corporation|DSC", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase)
                 .Trim();
 
             if (NikonDeviceClassMap.TryGetValue(normalized, out var normalizedType))
@@ -563,7 +561,7 @@ namespace CameraControl.Core
                     if (IsCapturePaused(kvp.Key)) continue;
                     // An Unknown brand probes every driver. Otherwise only drivers whose
                     // Manufacturer equals the hint's name are probed.
-                    if (e.BrandHint != BrandHint.Unknown &&
+                    if (e.BrandHint != CameraBrandHint.Unknown &&
                         !string.Equals(kvp.Value.Manufacturer, e.BrandHint.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
@@ -696,8 +694,8 @@ namespace CameraControl.Core
 
         /// <summary>
         /// Match order: exact id, then model name or "Model (Manufacturer)", with containment
-        /// tested both ways; then the active camera, then the first one. Returns null only when no
-        /// driver is registered, so an unmatched name still resolves to some camera.
+        /// tested both ways; a blank id takes the active camera, then the first one. Returns null
+        /// when a given id or name matches no driver, or when no driver is registered.
         /// </summary>
         private string? ResolveCameraId(string? cameraIdOrName)
         {
@@ -717,6 +715,7 @@ namespace CameraControl.Core
                         return kvp.Key;
                     }
                 }
+                return null;
             }
             if (_activeCameraId != null && _drivers.ContainsKey(_activeCameraId)) return _activeCameraId;
             return _drivers.Keys.FirstOrDefault();
@@ -757,8 +756,7 @@ namespace CameraControl.Core
         }
 
         /// <summary>
-        /// A blank id returns false. Because ResolveCameraId falls back to the active or first
-        /// camera, any other id returns true while at least one driver exists.
+        /// A blank id, or one that matches no camera, returns false.
         /// </summary>
         public bool SelectCamera(string? cameraId)
         {
@@ -979,7 +977,8 @@ namespace CameraControl.Core
 
         public void StopLiveView(string? cameraId = null)
         {
-            var targetId = ResolveCameraId(cameraId);
+            // An id that is no longer registered (UnregisterDriverById removes it first) still stops its loop.
+            var targetId = ResolveCameraId(cameraId) ?? cameraId;
             if (string.IsNullOrWhiteSpace(targetId)) return;
 
             if (_liveViewCancelTokens.TryRemove(targetId, out var cts))

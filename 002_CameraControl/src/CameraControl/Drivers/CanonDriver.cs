@@ -1299,7 +1299,7 @@ namespace CameraControl.Drivers
             string propKey = (propertyName ?? "").Trim().ToLowerInvariant();
             if (propKey.StartsWith("set_")) propKey = propKey.Substring(4);
 
-            return Execute(() =>
+            return Execute<IReadOnlyList<string>>(() =>
             {
                 // Determine PropID
                 uint propId = propKey switch

@@ -57,6 +57,8 @@ namespace CameraControl.Streaming
                         FileMode.Create,
                         FileAccess.ReadWrite,
                         FileShare.ReadWrite);
+                    // Sized up front: Mono refuses a mapping larger than its file (.NET grows the file itself).
+                    _fileStream.SetLength(_fileSize);
 
                     _mmf = MemoryMappedFile.CreateFromFile(
                         _fileStream,

@@ -186,7 +186,7 @@ namespace DalleVik.Core
                 bool canonOk = Win32DeviceWatcher.PollCanonSessionReady(() => {
                     canonAttempts++;
                     return canonAttempts >= 3 ? 0u : 0xA102u;
-                }, 0, 8, 1);
+                }, IntPtr.Zero, 8, 1);
                 if (!canonOk || canonAttempts != 3)
                 {
                     Console.Error.WriteLine($"Canon readiness loop test failed: ready={canonOk}, attempts={canonAttempts}");
@@ -195,7 +195,7 @@ namespace DalleVik.Core
 
                 // A persistent error code must exhaust the poller. It must not be treated as
                 // ready.
-                bool canonNotReady = Win32DeviceWatcher.PollCanonSessionReady(() => 0x81u, 0, 4, 1);
+                bool canonNotReady = Win32DeviceWatcher.PollCanonSessionReady(() => 0x81u, IntPtr.Zero, 4, 1);
                 if (canonNotReady)
                 {
                     Console.Error.WriteLine("Canon readiness exhaustion test failed");
@@ -251,7 +251,7 @@ namespace DalleVik.Core
                     // Simulate 5 rapid arrivals
                     for (int i = 0; i < 5; i++)
                     {
-                        watcher.SimulateDeviceArrival(canonPath, CameraBrandHint.Canon, isStillImage: true);
+                        watcher.SimulateDeviceArrival(canonPath, CameraBrandHint.Canon, debounce: true);
                         System.Threading.Thread.Sleep(10);
                     }
 
@@ -272,7 +272,7 @@ namespace DalleVik.Core
                     // Simulate 4 rapid removals
                     for (int i = 0; i < 4; i++)
                     {
-                        watcher.SimulateDeviceRemoval(nikonPath, CameraBrandHint.Nikon, isStillImage: true);
+                        watcher.SimulateDeviceRemoval(nikonPath, CameraBrandHint.Nikon, debounce: true);
                         System.Threading.Thread.Sleep(10);
                     }
 
@@ -509,7 +509,7 @@ namespace DalleVik.Core
             server.ActiveCameraId = "canon_r5_test"; // mark canon_r5 as active
 
             byte[] frame1 = new byte[] { 0xFF, 0xD8, 0x11, 0x22, 0x33, 0x44, 0xFF, 0xD9 }; // 8 bytes total
-            server.BroadcastFrame("canon_r5_test", frame1, 201, isLive: true);
+            server.BroadcastFrame("canon_r5_test", frame1, 201, isActive: true);
 
             // Open MJPEG streams for Canon (by path) and Active (by path)
             using var streamCts = new System.Threading.CancellationTokenSource(5000);
@@ -551,7 +551,7 @@ namespace DalleVik.Core
 
             // Broadcast a second frame on Canon stream to verify continuous push
             byte[] frame2 = new byte[] { 0xFF, 0xD8, 0x99, 0x88, 0x77, 0x66, 0x55, 0xFF, 0xD9 }; // 9 bytes total
-            server.BroadcastFrame("canon_r5_test", frame2, 202, isLive: true);
+            server.BroadcastFrame("canon_r5_test", frame2, 202, isActive: true);
 
             // The second read continues on the same stream object. Any frame1 bytes already
             // consumed are not seen again, so a match on length 9 can only come from frame2.
@@ -564,7 +564,7 @@ namespace DalleVik.Core
 
             // 4e. Test a non-live broadcast on another camera
             byte[] frame3 = new byte[] { 0xFF, 0xD8, 0x55, 0x66, 0xFF, 0xD9 }; // 6 bytes total
-            server.BroadcastFrame("sony_a74_test", frame3, 301, isLive: false);
+            server.BroadcastFrame("sony_a74_test", frame3, 301, isActive: false);
 
             // Open MJPEG for Sony
             var sonyStreamResp = await httpClient.GetAsync($"http://127.0.0.1:{testPort}/liveview/sony_a74_test", System.Net.Http.HttpCompletionOption.ResponseHeadersRead, streamCts.Token);
@@ -890,20 +890,21 @@ namespace DalleVik.Core
                 {
                     string testNef = System.IO.Path.Combine(verifyDir, "sample.nef");
                     var rawMs = new System.IO.MemoryStream();
+                    void Write(byte[] bytes) => rawMs.Write(bytes, 0, bytes.Length);
                     // A little-endian TIFF header ("II", 42, first IFD at offset 8), so the file
                     // is treated as TIFF-based raw data.
-                    rawMs.Write(new byte[] { 0x49, 0x49, 0x2A, 0x00, 0x08, 0x00, 0x00, 0x00 });
-                    rawMs.Write(new byte[512]); // padding
+                    Write(new byte[] { 0x49, 0x49, 0x2A, 0x00, 0x08, 0x00, 0x00, 0x00 });
+                    Write(new byte[512]); // padding
                     
                     // Offset where the embedded JPEG begins: 8 header bytes plus 512 padding
                     // bytes, so 520. The expected extraction runs from here to the end of the
                     // stream.
                     int embeddedOffset = (int)rawMs.Position;
-                    rawMs.Write(new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 });
+                    Write(new byte[] { 0xFF, 0xD8, 0xFF, 0xE1 });
                     // A complete inner JPEG (FFD8 through FFD9) is nested inside the outer one.
                     // The extractor must not stop at this first FFD9, or the output would be far
                     // shorter than expectedSize.
-                    rawMs.Write(new byte[] { 0xFF, 0xD8, 0xFF, 0xDB, 0x01, 0x02, 0x03, 0xFF, 0xD9 });
+                    Write(new byte[] { 0xFF, 0xD8, 0xFF, 0xDB, 0x01, 0x02, 0x03, 0xFF, 0xD9 });
                     byte[] payload = new byte[12000];
                     for (int i = 0; i < payload.Length; i++)
                     {
@@ -911,8 +912,8 @@ namespace DalleVik.Core
                         // can appear and form a false marker inside the payload.
                         payload[i] = (byte)(i & 0x7F);
                     }
-                    rawMs.Write(payload);
-                    rawMs.Write(new byte[] { 0xFF, 0xD9 });
+                    Write(payload);
+                    Write(new byte[] { 0xFF, 0xD9 });
                     // The expected size is 4 outer marker bytes, plus 9 nested-JPEG bytes, plus
                     // 12000 payload bytes, plus 2 closing bytes, for 12015. Only a scan that skips
                     // the nested end marker produces this length.

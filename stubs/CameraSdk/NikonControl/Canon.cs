@@ -1,0 +1,13 @@
+// Stand-in for the camera device library's Canon class (namespace NikonControl.Devices.Canon):
+// CanonEos, named by the project's dependency check only (Canon bodies go through EDSDKLib here).
+using NikonControl.Devices.Classes;
+
+namespace NikonControl.Devices.Canon
+{
+    public class CanonEos : BaseCameraDevice
+    {
+        public override PropertyValue<long> CompressionSetting { get; } = new PropertyValue<long>("JPEG", "JPEG");
+
+        protected override string RawExtension => "CR2";
+    }
+}

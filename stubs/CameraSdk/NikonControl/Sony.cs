@@ -1,0 +1,14 @@
+// Stand-in for the camera device library's Sony class (namespace NikonControl.Devices.Sony):
+// SonyMtpCamera, a simulated body (see BaseCameraDevice).
+using NikonControl.Devices.Classes;
+
+namespace NikonControl.Devices.Sony
+{
+    public class SonyMtpCamera : BaseCameraDevice
+    {
+        public override PropertyValue<long> CompressionSetting { get; } =
+            new PropertyValue<long>("Fine", "Standard", "Fine", "Extra fine", "RAW", "RAW & JPEG");
+
+        protected override string RawExtension => "ARW";
+    }
+}
