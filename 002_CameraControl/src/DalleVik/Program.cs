@@ -489,7 +489,7 @@ public class Program
                     response.success = selected;
                     if (selected)
                     {
-                        response.data = new { active_camera_id = targetId };
+                        response.data = new { active_camera_id = cameraManager.ActiveCamera?.Id ?? targetId };
                     }
                     else
                     {
