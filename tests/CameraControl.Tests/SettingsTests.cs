@@ -67,6 +67,7 @@ public class SettingsTests
 
     [Theory]
     [InlineData("set_property", "NK001", "\"property\":\"iso\",", "800", "iso")]
+    [InlineData("set_property", "NK001", "\"prop\":\"iso\",", "400", "iso")]
     [InlineData("set_iso", "{canon}", "", "1600", "iso")]
     [InlineData("set_aperture", "NK001", "", "8.0", "aperture")]
     [InlineData("set_shutterspeed", "NK001", "", "1/500", "shutter_speed")]

@@ -663,9 +663,9 @@ public class Program
                 case "get_choices":
                 case "get_property_options":
                 {
-                    // An empty property name is passed through when neither property nor value is
+                    // An empty property name is passed through when none of property, prop and value is
                     // given.
-                    string prop = cmd.property ?? cmd.value ?? "";
+                    string prop = cmd.property ?? cmd.prop ?? cmd.value ?? "";
                     var choices = cameraManager.GetPropertyChoices(cmd.EffectiveCameraId, prop);
                     response.success = true;
                     response.data = choices;
@@ -689,10 +689,10 @@ public class Program
                 case "set_picture_style":
                 case "set_aspect":
                 {
-                    // An explicit property field wins; otherwise the name after "set_" is used,
+                    // An explicit property (or prop) field wins; otherwise the name after "set_" is used,
                     // e.g. set_iso becomes iso. For set_property without a property field, this
                     // yields "property".
-                    string property = cmd.property ?? (m.StartsWith("set_", StringComparison.OrdinalIgnoreCase) ? m.Substring(4) : m);
+                    string property = cmd.property ?? cmd.prop ?? (m.StartsWith("set_", StringComparison.OrdinalIgnoreCase) ? m.Substring(4) : m);
                     string value = cmd.value!;
                     // Blank values are rejected before reaching the camera.
                     if (string.IsNullOrWhiteSpace(value))
