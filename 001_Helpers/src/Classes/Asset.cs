@@ -466,9 +466,7 @@ public class Asset : BaseClass
         }
         else if (needsPreviewVideo)
         {
-            WpfImageUtility.GenerateThumb(FullPath,
-                previewFullPath,
-                205, true, false);
+            VideoUtility.CreateAnimatedVideoThumb(FullPath, previewFullPath);
         }
     }
     

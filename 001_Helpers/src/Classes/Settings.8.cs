@@ -136,6 +136,7 @@ namespace Helpers.Classes
                     this.GifAndBoomerang.SlowMoMp3SoundTrackAssetIds.Add(assetId);
                 }
             }
+            this.VideoAnimatedOverlayAssetConfigurations = new List<VideoAnimatedOverlayAssetConfiguration>();
             foreach (LBWindowsVideoOverlay windowsVideoOverlay in eventPreferences.Config.CaptureSettings.Boomerang.WindowsVideoOverlays)
             {
                 string assetId;
@@ -152,8 +153,6 @@ namespace Helpers.Classes
                     // Animation Overlay uploaded from the cloud, look for the asset Id for its path.
                     assetId = LBEventPreferences.GetEventAssetIdFromUri(windowsVideoOverlay.Path);
                 }
-                // This configuration object is built and filled in, but it is not stored anywhere
-                // within this method.
                 var animatedOverlayAssetConfiguration = new VideoAnimatedOverlayAssetConfiguration();
                 animatedOverlayAssetConfiguration.AssetId = assetId;
                 animatedOverlayAssetConfiguration.CustomColor = windowsVideoOverlay.CustomColor;
@@ -161,6 +160,7 @@ namespace Helpers.Classes
                 animatedOverlayAssetConfiguration.IsLoopEnabled = windowsVideoOverlay.IsLoopEnabled;
                 animatedOverlayAssetConfiguration.Opacity = windowsVideoOverlay.Opacity;
                 animatedOverlayAssetConfiguration.VideoType = windowsVideoOverlay.VideoType;
+                this.VideoAnimatedOverlayAssetConfigurations.Add(animatedOverlayAssetConfiguration);
             }
             this.VideoTimelines = new List<VideoTimeline>();
             foreach (LBTimeline savedVideoTimeline in eventPreferences.Config.CaptureSettings.Boomerang.Timelines)
