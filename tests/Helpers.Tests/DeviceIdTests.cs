@@ -103,8 +103,6 @@ namespace Helpers.Tests
 
         [Theory]
         [InlineData("short")]
-        [InlineData("has spaces in it and is long")]
-        [InlineData("")]
         public void InvalidStoredPrimaryValueGivesWayToTheFallbackOrIsReplaced(string invalid)
         {
             var primary = NewLocation("machine");

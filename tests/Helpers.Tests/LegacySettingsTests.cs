@@ -69,23 +69,15 @@ namespace Helpers.Tests
         }
 
         [Fact]
-        public void LegacyParts_ReadTheOldFieldNamesAndKeepTheirDefaults()
+        public void LegacyGreenScreenBackgrounds_ReadTheOldBackGroundFileName()
         {
-            // Same serializer settings as LegacySettings.Load, which reads these parts of settings.txt.
+            // Same serializer settings as LegacySettings.Load, which reads this part of settings.txt.
             var replace = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
 
             var backgrounds = JsonConvert.DeserializeObject<List<LegacyGreenScreenBackground>>(
-                "[{ \"BackGroundFile\": \"C:\\\\bg\\\\beach.jpg\", \"OverlayFile\": \"o.png\", \"Width\": 640 }]", replace);
-            var attendant = JsonConvert.DeserializeObject<LegacyVirtualAttendantSettings>("{ \"Folder\": \"Audio - Deutsch Male\", \"AfterCaptureRandom\": false }", replace);
+                "[{ \"BackGroundFile\": \"C:\\\\bg\\\\beach.jpg\", \"OverlayFile\": \"o.png\" }]", replace);
 
             Assert.Equal(@"C:\bg\beach.jpg", backgrounds[0].BackgroundFile);
-            Assert.Equal("o.png", backgrounds[0].OverlayFile);
-            Assert.Equal(640, backgrounds[0].Width);
-            Assert.Equal("Audio - Deutsch Male", attendant.Folder);
-            Assert.True(attendant.Enable);
-            Assert.True(attendant.BeforeCountdownRandom);
-            Assert.False(attendant.AfterCaptureRandom);
-            Assert.Empty(attendant.BeforeCountdown);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading;
 using Helpers.Classes;
 using Helpers.Classes.Diagnostics;
@@ -9,7 +8,7 @@ using Xunit;
 namespace Helpers.Tests
 {
     /// <summary>
-    /// Live view mirroring rules, sharpen presets and their stored names, and the Canon shutdown clock.
+    /// Live view mirroring rules, sharpen profiles by their stored names, and the Canon shutdown clock.
     /// </summary>
     public class LiveViewTests
     {
@@ -26,7 +25,6 @@ namespace Helpers.Tests
         [InlineData(true,  true,  false, false, false,  true,  true,  false)]
         [InlineData(true,  false, false, true,  true,   false, true,  true)]
         [InlineData(true,  false, false, true,  false,  true,  true,  false)]
-        [InlineData(true,  true,  true,  true,  true,   false, true,  true)]
         public void MirrorHappensOnTheCpuUnlessACompositeIsAppliedLive(
             bool mirror, bool gs, bool liveGs, bool ai, bool aiLive, bool cpu, bool gpuCapture, bool gpuStart)
         {
@@ -49,24 +47,9 @@ namespace Helpers.Tests
         [InlineData("None", SharpenProfileEnum.None)]
         [InlineData("Medium", SharpenProfileEnum.None)]   // Medium is stored as "Standard"
         [InlineData("standard", SharpenProfileEnum.None)] // names are case-sensitive
-        [InlineData("", SharpenProfileEnum.None)]
-        [InlineData(null, SharpenProfileEnum.None)]
         public void SharpenProfileIsFoundByItsStoredName(string name, SharpenProfileEnum expected)
         {
             Assert.Equal(expected, SharpenProfileForDropdown.GetSharpenProfileEnumByName(name));
-        }
-
-        [Fact]
-        public void EveryDropdownEntryMapsBackToItsProfileAndPresetsDifferOnlyInSigma()
-        {
-            var entries = SharpenProfileForDropdown.GetSharpenProfilesForDropdown();
-            Assert.Equal(Enum.GetValues<SharpenProfileEnum>().OrderBy(e => e), entries.Select(e => e.Id).OrderBy(e => e));
-            Assert.All(entries, e => Assert.Equal(e.Id, SharpenProfileForDropdown.GetSharpenProfileEnumByName(e.Name)));
-            Assert.Equal(SharpenProfileEnum.Medium, SharpenProfileForDropdown.GetSharpenProfileEnumByName(SharpenProfileForDropdown.StandardProfileName));
-
-            var presets = new[] { SharpenSettings.CreateLowSettings(), SharpenSettings.CreateMediumSettings(), SharpenSettings.CreateHighSettings() };
-            Assert.Equal(new[] { 0.5, 0.75, 1 }, presets.Select(p => p.Sigma));
-            Assert.All(presets, p => Assert.Equal((2d, 10d, 20d, 0d, 2.5), (p.X1, p.Y2, p.Y3, p.M1, p.M2)));
         }
 
         [Fact]

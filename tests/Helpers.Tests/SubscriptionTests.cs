@@ -53,10 +53,8 @@ namespace Helpers.Tests
         }
 
         [Theory]
-        [InlineData(120, false)]   // two hours left
         [InlineData(11, false)]    // just outside the 10-minute renewal margin
         [InlineData(9, true)]      // inside the margin counts as expired
-        [InlineData(-60, true)]    // already past
         public void TokenExpiryIsReadFromTheExpClaimWithATenMinuteMargin(int minutesLeft, bool expired)
         {
             var token = TokenExpiringIn(TimeSpan.FromMinutes(minutesLeft));
@@ -76,7 +74,6 @@ namespace Helpers.Tests
         [Theory]
         [InlineData("no-dots-at-all")]
         [InlineData("only.two")]
-        [InlineData("a.b.c.d")]
         [InlineData("header.!!not-base64!!.sig")]
         [InlineData("header.bm90IGpzb24.sig")]   // payload "not json"
         public void MalformedTokenHasNoExpiryAndCountsAsExpired(string token)

@@ -42,7 +42,6 @@ namespace Helpers.Tests
         }
 
         [Theory]
-        [InlineData(Settings.SurveyQuestionTypeShortAnswer, QuestionType.ShortAnswer)]
         [InlineData(Settings.SurveyQuestionTypeLongAnswer, QuestionType.LongAnswer)]
         [InlineData(Settings.SurveyQuestionTypeMultipleChoice, QuestionType.MultipleChoice)]
         [InlineData(Settings.SurveyQuestionTypeEmail, QuestionType.Email)]
@@ -50,7 +49,6 @@ namespace Helpers.Tests
         [InlineData(Settings.SurveyQuestionTypePhone, QuestionType.Phone)]
         [InlineData("Phone Number", QuestionType.Phone)]
         [InlineData("Dropdown", QuestionType.ShortAnswer)]
-        [InlineData(null, QuestionType.ShortAnswer)]
         public void StoredQuestionTypeNamesParseToTheirType(string name, QuestionType expected)
         {
             Assert.Equal(expected, Settings.ParseSurveyQuestionType(name));

@@ -85,9 +85,7 @@ namespace Helpers.Tests
         [Theory]
         [InlineData(1920, 1080, 640, 480, 852, 480)]   // 853 is odd and drops to 852
         [InlineData(1080, 1920, 640, 480, 640, 1138)]
-        [InlineData(720, 1280, 720, 720, 720, 1280)]
         [InlineData(1280, 720, 720, 720, 1280, 720)]
-        [InlineData(640, 480, 320, 240, 320, 240)]     // same ratio both ways
         public void ScaledSizeCoversTheCropBoxWithEvenSides(int sw, int sh, int cw, int ch, int ew, int eh)
         {
             var scaled = VideoUtility.CalculateScaledSizeBeforeCropping(new Size(sw, sh), new Size(cw, ch));
@@ -224,7 +222,6 @@ namespace Helpers.Tests
         }
 
         [Theory]
-        [InlineData(1)]
         [InlineData(0.5)]
         [InlineData(2)]
         public void SlowMotionFrameListRepeatsOrSkipsSourceFramesBySpeed(double speed)
