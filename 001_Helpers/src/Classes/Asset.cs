@@ -241,11 +241,11 @@ public class Asset : BaseClass
         if (FileName.Length > _maxFileNameLength)
         {
             var extension = Path.GetExtension(FileName);
-            // Substring throws when the stem is shorter than the computed length, or when the
-            // extension is 25 or more characters long and the length goes negative. No exception
+            // Substring throws when the stem is shorter than the computed length. An extension of
+            // 25 or more characters keeps no stem characters. No exception
             // is caught here, so it reaches the FileName setter.
             var compactedFileName =
-                Path.GetFileNameWithoutExtension(FileName).Substring(0, _maxFileNameLength - extension.Length - 1) +
+                Path.GetFileNameWithoutExtension(FileName).Substring(0, Math.Max(0, _maxFileNameLength - extension.Length - 1)) +
                 "..." + extension;
             CompactedFileName = compactedFileName;
             return;
