@@ -213,6 +213,7 @@ namespace Helpers.Tests
                 if (folder == null) continue;
                 Assert.Equal(Path.Combine(AppDirectories.UserAssets, Path.GetFileName(folder)), folder);
                 Assert.Equal(Path.Combine(AppDirectories.UserAssetsTrashCan, Path.GetFileName(folder)), trash);
+                Assert.Equal(folder, AssetManager.GetAssetV7FolderForAssetType(type));
                 Assert.True(Directory.Exists(folder));
             }
             Assert.Null(AssetManager.GetAssetFolderForAssetType(BoothAssetTypeEnum.Template));

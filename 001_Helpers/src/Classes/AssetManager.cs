@@ -615,6 +615,9 @@ namespace Helpers.Classes
                 case BoothAssetTypeEnum.VideoAnimatedOverlaySquare:
                     assetFolder = System.IO.Path.Combine(AppDirectories.UserAssets, AssetFolderForAnimatedVideoOverlaysSquare);
                     break;
+                case BoothAssetTypeEnum.AIPortraitReferenceImage:
+                    assetFolder = System.IO.Path.Combine(AppDirectories.UserAssets, AssetFolderForAIPortraitReferenceImages);
+                    break;
                 default:
                     return null;
             }
