@@ -129,6 +129,7 @@ namespace Helpers.Tests
             var c = prefs.Config;
             c.CaptureSettings.Gif.OverlayImages.Add(Cdn + "gif_overlay_1.png");
             c.CaptureSettings.Video.PreRollVideo = Cdn + "pre.mp4";
+            c.CaptureSettings.Video.PostRollVideoThumb = Cdn + "post_thumb.png";
             c.CaptureSettings.Boomerang.SoundTracks.Add("animated_overlay|bokeh_L.mp4");
             c.CaptureSettings.Boomerang.WindowsVideoOverlays.Add(new LBWindowsVideoOverlay { Path = Cdn + "mine.mov" });
             c.VirtualAttendent.Custom.BeforeCapture.Add("virtual_attendant|Audio - American Male|hi.mp3");
@@ -149,6 +150,7 @@ namespace Helpers.Tests
 
             Assert.Contains(("gif_overlay_1.png", EventAssetTypeEnum.GifImageOverlay), pairs);
             Assert.Contains(("pre.mp4", EventAssetTypeEnum.VideoPreRollVideo), pairs);
+            Assert.Contains(("post_thumb.png", EventAssetTypeEnum.VideoPostRollVideo), pairs);
             Assert.Contains(("mine.mov", EventAssetTypeEnum.VideoAnimatedOverlayPortrait), pairs);
             Assert.Contains(("cheer.mp4", EventAssetTypeEnum.MediaForVirtualAttendant), pairs);
             Assert.Contains(("start_screen_asset_20240105_093015123.png", EventAssetTypeEnum.SayCheeseImage), pairs);

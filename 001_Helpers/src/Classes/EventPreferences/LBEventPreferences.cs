@@ -710,6 +710,8 @@ namespace Helpers.Classes.EventPreferences
 
             GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(this.Config.CaptureSettings.Video.PreRollVideo, eventAssetIdsAndTypes, EventAssetTypeEnum.VideoPreRollVideo);
             GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(this.Config.CaptureSettings.Video.PostRollVideo, eventAssetIdsAndTypes, EventAssetTypeEnum.VideoPostRollVideo);
+            GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(this.Config.CaptureSettings.Video.PreRollVideoThumb, eventAssetIdsAndTypes, EventAssetTypeEnum.VideoPreRollVideo);
+            GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(this.Config.CaptureSettings.Video.PostRollVideoThumb, eventAssetIdsAndTypes, EventAssetTypeEnum.VideoPostRollVideo);
             GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(this.Config.CaptureSettings.Video.OverlayImage, eventAssetIdsAndTypes, EventAssetTypeEnum.VideoImageOverlay);
 
             GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(this.Config.CaptureSettings.Boomerang.AfterRecordingVideo, eventAssetIdsAndTypes, EventAssetTypeEnum.BoomerangAfterRecordingVideo);
