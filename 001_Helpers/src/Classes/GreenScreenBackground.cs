@@ -93,12 +93,15 @@ namespace Helpers.Classes
             }
             set
             {
-                // Clears the cached size and compacted name so they are re-read for the new asset.
+                // Clears the cached size, compacted name and images so they are re-read for the new asset.
                 _backgroundAssetId = value;
                 _backgroundDimensionsLoaded = false;
                 _backgroundWidth = 0;
                 _backgroundHeight = 0;
                 _compactedFileName = null;
+                _background = null;
+                _finalImage = null;
+                _finalImageLarge = null;
                
                 NotifyPropertyChanged("BackgroundAssetId");
                 NotifyPropertyChanged("BackgroundAssetFullPath");
@@ -123,7 +126,21 @@ namespace Helpers.Classes
             }
         }
 
-        public string OverlayAssetId { get; set; }
+        private string _overlayAssetId;
+        public string OverlayAssetId
+        {
+            get
+            {
+                return _overlayAssetId;
+            }
+            set
+            {
+                _overlayAssetId = value;
+                _overlay = null;
+                _finalImage = null;
+                _finalImageLarge = null;
+            }
+        }
 
         private BitmapImage _background;
         [System.Xml.Serialization.XmlIgnore]
@@ -173,7 +190,7 @@ namespace Helpers.Classes
                 // Background.
                 if(_finalImage == null)
                 {
-                    if (!File.Exists(OverlayAssetFullPath))
+                    if (!File.Exists(OverlayAssetFullPath) || Background == null)
                     {
                         _finalImage = Background;
                     }
