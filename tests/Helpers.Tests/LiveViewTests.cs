@@ -23,6 +23,7 @@ namespace Helpers.Tests
         [InlineData(true,  false, true,  false, true,   true,  false, false)] // live flags without the features
         [InlineData(true,  true,  true,  false, false,  false, true,  true)]
         [InlineData(true,  true,  false, false, false,  true,  true,  false)]
+        [InlineData(true,  true,  false, true,  true,   false, true,  true)]  // AI live, greenscreen not
         [InlineData(true,  false, false, true,  true,   false, true,  true)]
         [InlineData(true,  false, false, true,  false,  true,  true,  false)]
         public void MirrorHappensOnTheCpuUnlessACompositeIsAppliedLive(

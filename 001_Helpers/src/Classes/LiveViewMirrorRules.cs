@@ -38,13 +38,13 @@ namespace Helpers.Classes
 			}
 
 			// This condition is true when greenscreen is enabled with live greenscreen on, or when
-			// only AI background removal is enabled. When it is true, the CPU mirrors only if AI
-			// removal is on but not applied live. Example: greenscreen on, live greenscreen on, AI
+			// AI background removal is enabled and applied live. When it is true, the CPU does not
+			// mirror. Example: greenscreen on, live greenscreen on, AI
 			// off gives false, and the UI mirrors instead. Greenscreen on with live greenscreen
-			// off skips this branch and gives true.
-			if ((greenscreenEnable || aiBackgroundRemovalEnable) && (!greenscreenEnable || liveViewGreenscreenEnable))
+			// off and AI off skips this branch and gives true.
+			if ((greenscreenEnable && liveViewGreenscreenEnable) || (aiBackgroundRemovalEnable && aiBackgroundRemovalInLiveViewEnable))
 			{
-				return aiBackgroundRemovalEnable && !aiBackgroundRemovalInLiveViewEnable;
+				return false;
 			}
 
 			// Nothing is composited live, so the raw feed is mirrored on the CPU.
