@@ -66,7 +66,7 @@ namespace Helpers.Classes
                         // Scalars from this object win and unknown keys stay. Arrays are replaced
                         // wholesale rather than merged by index, so a list that shrank from 3 to 2
                         // items is saved with 2, not 3.
-                        fileSettings.Merge(newJSON, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+                        fileSettings.Merge(newJSON, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace, MergeNullValueHandling = MergeNullValueHandling.Merge });
 
                         json = fileSettings.ToString(Formatting.Indented);
                     }
