@@ -582,7 +582,7 @@ namespace Helpers.Classes
             lbEventPreferences.Config.Disclaimer.HeaderLabel = this.TextDisclaimerHeader;
             lbEventPreferences.Config.Disclaimer.AgreeLabel = this.TextIAgree;
             lbEventPreferences.Config.Disclaimer.DisagreeLabel = this.TextCancelSession;
-            this.TextDisclaimerWarning = lbEventPreferences.Config.Disclaimer.Warning;
+            lbEventPreferences.Config.Disclaimer.Warning = this.TextDisclaimerWarning;
 
             // Move down to the VirtualAttendent subtree
             lbEventPreferences.Config.VirtualAttendent.IsEnabled = this.VirtualAttendant.Enable;
