@@ -951,7 +951,7 @@ namespace Helpers.Classes
 			{
 				// When the source has audio it is resampled to the desired rate and forced to
 				// stereo AAC, so every clip ends up with matching audio for the copy concat.
-				prerollPostrollAudio = $"-ar {desiredVideoInfo.AudioSampleRateInHz} -ac 2 -c:a:0 aac -strict -2 -b:a:0 256k";
+				prerollPostrollAudio = $"-ar {audioSampleRateInHz} -ac 2 -c:a:0 aac -strict -2 -b:a:0 256k";
 			}
 			// If the video has no audio stream (silent video), we need to add a silent audio stream before concatenating
 			// that kind of videos:
@@ -1826,7 +1826,7 @@ namespace Helpers.Classes
 				}
 
 				// bitmap we have created
-				var bitmap = new Bitmap(tempFile);
+				using var bitmap = new Bitmap(tempFile);
 
 				// If Webm, just Save, animated video thumbs for Webm need to keep their original size
 				if (isWebmFile)
@@ -1836,9 +1836,10 @@ namespace Helpers.Classes
 				else
 				{
 					// To generate an overlay that adapt to the size (usually same we produce 640x480)
-					var overlayBitmap =
+					using var overlaySourceBitmap = new Bitmap(Path.Combine(AppDirectories.Contents, "overlay-play-control.png"));
+					using var overlayBitmap =
 						WpfImageUtility.ResizeBitmapAndCenterOnTransparentBackground(
-							new Bitmap(Path.Combine(AppDirectories.Contents, "overlay-play-control.png")), 640, 480,
+							overlaySourceBitmap, 640, 480,
 							600, 400, // 480 - 80, 640 - 40
 							out _);
 
@@ -1854,14 +1855,14 @@ namespace Helpers.Classes
 					// Calculate the width and height of the scaled image
 					int scaledWidth = (int)(bitmap.Width * ratio);
 					int scaledHeight = (int)(bitmap.Height * ratio);
-					var resizedSourceAsFile =
+					using var resizedSourceAsFile =
 						WpfImageUtility.ResizeBitmapAndCenterOnTransparentBackground(bitmap,
 							640, 480,
 							scaledWidth, scaledHeight,
 							out _);
 					
 					// Setup transparent background bitmap
-					var renderizedBitmap = new Bitmap(640, 480, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					using var renderizedBitmap = new Bitmap(640, 480, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 					// We prepare to draw
 					using (var g = Graphics.FromImage(renderizedBitmap))
 					{
