@@ -509,7 +509,13 @@ namespace CameraControl.Core
             // the removal handler and the stall watchdog can all race here.
             if (_drivers.TryRemove(id, out var driver))
             {
-                StopLiveView(id);
+                // The id is no longer a driver key, so the token is taken by id here rather than
+                // resolved through StopLiveView.
+                if (_liveViewCancelTokens.TryRemove(id, out var lvCts))
+                {
+                    try { lvCts.Cancel(); } catch (ObjectDisposedException) { }
+                }
+                driver.StopLiveView();
                 // Info is read before Dispose so the "disconnected" event still carries the
                 // camera's details.
                 var info = driver.GetCameraInfo();
@@ -846,7 +852,16 @@ namespace CameraControl.Core
             // The token is stored before the thread starts, so a StopLiveView arriving right away
             // can still cancel it.
             _liveViewCancelTokens[targetId!] = cts;
-            driver.StartLiveView();
+            try
+            {
+                driver.StartLiveView();
+            }
+            catch
+            {
+                _liveViewCancelTokens.TryRemove(targetId!, out _);
+                cts.Dispose();
+                throw;
+            }
 
             new Thread(() =>
             {
@@ -977,7 +992,7 @@ namespace CameraControl.Core
 
         public void StopLiveView(string? cameraId = null)
         {
-            // An id that is no longer registered (UnregisterDriverById removes it first) still stops its loop.
+            // An id that is no longer registered still stops its loop.
             var targetId = ResolveCameraId(cameraId) ?? cameraId;
             if (string.IsNullOrWhiteSpace(targetId)) return;
 
