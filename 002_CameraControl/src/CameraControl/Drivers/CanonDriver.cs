@@ -635,12 +635,12 @@ namespace CameraControl.Drivers
                                     ? deviceInfo.szDeviceDescription.Trim()
                                     : "Canon EOS Camera";
 
-                        // An existing connected driver matches on the same port or the same model
+                        // An existing connected driver matches on the same port and the same model
                         // name. If that driver still answers, the freshly enumerated reference is
                         // released and no duplicate driver is made. A driver that no longer
                         // answers is torn down, and a new one is built from the new reference.
                         var existing = existingDrivers.FirstOrDefault(d => d.IsConnected &&
-                            (string.Equals(d.PortName, portName, StringComparison.OrdinalIgnoreCase) ||
+                            (string.Equals(d.PortName, portName, StringComparison.OrdinalIgnoreCase) &&
                              string.Equals(d.Model, model, StringComparison.OrdinalIgnoreCase)));
 
                         if (existing != null)
