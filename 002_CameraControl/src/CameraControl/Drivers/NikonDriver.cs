@@ -66,9 +66,11 @@ namespace CameraControl.Drivers
         {
             // The completion source is set only while CapturePhotoAsync is waiting; photos fired
             // by other triggers are ignored and never downloaded.
+            TaskCompletionSource<string> tcs;
             lock (_captureLock)
             {
-                if (_captureTcs == null) return;
+                tcs = _captureTcs;
+                if (tcs == null) return;
             }
 
             try
@@ -131,7 +133,7 @@ namespace CameraControl.Drivers
                 // timed out and cleared or abandoned the completion source.
                 lock (_captureLock)
                 {
-                    _captureTcs?.TrySetResult(finalFile);
+                    tcs.TrySetResult(finalFile);
                 }
             }
             catch (Exception ex)
@@ -139,7 +141,7 @@ namespace CameraControl.Drivers
                 NikonControl.Devices.BaseCameraDevice.Log.Error("Error transferring Nikon captured photo", ex);
                 lock (_captureLock)
                 {
-                    _captureTcs?.TrySetException(ex);
+                    tcs.TrySetException(ex);
                 }
             }
         }
