@@ -105,7 +105,11 @@ namespace CameraControl.Streaming
 
                 try
                 {
-                    // Step 1: Write the JPEG pixel data FIRST
+                    // Step 0: Mark the slot empty while the pixel data is overwritten
+                    _accessor.Write(0, 0);
+                    Thread.MemoryBarrier();
+
+                    // Step 1: Write the JPEG pixel data before the length and ID
                     _accessor.WriteArray(HeaderSize, jpegData, 0, writeLength);
 
                     // Step 2: Write the actual length of the frame
