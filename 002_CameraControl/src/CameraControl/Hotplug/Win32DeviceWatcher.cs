@@ -71,7 +71,7 @@ namespace CameraControl.Hotplug
         public const uint EDS_ERR_COMM_PORT_IS_IN_USE = 0xC1;
         public const uint EDS_ERR_SESSION_ALREADY_OPEN = 0x2003;
 
-        public static readonly Guid GUID_DEVINTERFACE_WPD = new Guid("6AC27867-8444-4225-AA35-4E85361F4F8A");
+        public static readonly Guid GUID_DEVINTERFACE_WPD = new Guid("6AC27878-A6FA-4155-BA85-F98F491D4F33");
         public static readonly Guid GUID_DEVINTERFACE_IMAGE = new Guid("6BDD1FC6-810F-11D0-BEC7-08002BE2092F");
         public static readonly Guid GUID_DEVINTERFACE_USB_DEVICE = new Guid("A5DCBF10-6530-11D2-901F-00C04FB951ED");
 

@@ -136,7 +136,7 @@ namespace DalleVik.Core
                 }
 
                 // 2. Device Interface GUID Check
-                if (Win32DeviceWatcher.GUID_DEVINTERFACE_WPD != new Guid("6AC27867-8444-4225-AA35-4E85361F4F8A") ||
+                if (Win32DeviceWatcher.GUID_DEVINTERFACE_WPD != new Guid("6AC27878-A6FA-4155-BA85-F98F491D4F33") ||
                     Win32DeviceWatcher.GUID_DEVINTERFACE_IMAGE != new Guid("6BDD1FC6-810F-11D0-BEC7-08002BE2092F"))
                 {
                     Console.Error.WriteLine("Milestone M3 device interface GUID mismatch");
