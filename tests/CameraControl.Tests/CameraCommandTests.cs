@@ -79,6 +79,10 @@ public class CameraCommandTests
         var outOfRange = _f.Run("{\"command\":\"connect\",\"index\":99}");
         Assert.True(outOfRange.Success());
         Assert.Equal(ids[0], outOfRange.Data().Str("id"));
+
+        var unknown = _f.Run("{\"command\":\"connect\",\"camera_id\":\"XX999\"}");
+        Assert.False(unknown.Success());
+        Assert.Contains("XX999", unknown.Str("error"));
     }
 
     [Theory]

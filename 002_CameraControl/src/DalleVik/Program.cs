@@ -407,12 +407,18 @@ public class Program
                             targetId = cmd.EffectiveCameraId;
                         }
 
-                        // The return value of SelectCamera is ignored here, so success reflects
-                        // only that cameras were present; data is whatever ActiveCamera is
+                        // Success reflects the result of SelectCamera; data is the ActiveCamera
                         // afterwards.
-                        cameraManager.SelectCamera(targetId);
-                        response.success = true;
-                        response.data = cameraManager.ActiveCamera;
+                        bool selected = cameraManager.SelectCamera(targetId);
+                        response.success = selected;
+                        if (selected)
+                        {
+                            response.data = cameraManager.ActiveCamera;
+                        }
+                        else
+                        {
+                            response.error = $"Camera '{targetId}' not found or could not be selected.";
+                        }
                     }
                     else
                     {
