@@ -677,7 +677,7 @@ namespace RentaVel
                         val = key.Substring(eqIndex + 1);
                         key = key.Substring(0, eqIndex);
                     }
-                    else if (i + 1 < args.Length && !args[i + 1].StartsWith("-"))
+                    else if (i + 1 < args.Length && (!args[i + 1].StartsWith("-") || double.TryParse(args[i + 1], NumberStyles.Any, CultureInfo.InvariantCulture, out _)))
                     {
                         val = args[++i];
                     }
@@ -701,7 +701,7 @@ namespace RentaVel
                         val = key.Substring(eqIndex + 1);
                         key = key.Substring(0, eqIndex);
                     }
-                    else if (i + 1 < args.Length && !args[i + 1].StartsWith("-"))
+                    else if (i + 1 < args.Length && (!args[i + 1].StartsWith("-") || double.TryParse(args[i + 1], NumberStyles.Any, CultureInfo.InvariantCulture, out _)))
                     {
                         val = args[++i];
                     }
