@@ -145,9 +145,11 @@ namespace CameraControl.Drivers
             // Photos that arrive while no CapturePhotoAsync call is waiting are ignored. The lock
             // is released before the transfer so that the long file copy does not block the
             // capture call from setting up or clearing the completion source.
+            TaskCompletionSource<string> tcs;
             lock (_captureLock)
             {
-                if (_captureTcs == null) return;
+                tcs = _captureTcs;
+                if (tcs == null) return;
             }
 
             try
@@ -198,10 +200,9 @@ namespace CameraControl.Drivers
 
                 lock (_captureLock)
                 {
-                    // The null-conditional is needed because the capture call may have timed out
-                    // and cleared _captureTcs during the transfer. In that case the result is
-                    // dropped.
-                    _captureTcs?.TrySetResult(finalPath);
+                    // The capture call may have timed out and abandoned its completion source
+                    // during the transfer. In that case the result is dropped.
+                    tcs.TrySetResult(finalPath);
                 }
             }
             catch (Exception ex)
@@ -209,7 +210,7 @@ namespace CameraControl.Drivers
                 BaseCameraDeviceType.Log.Error("Error transferring Sony captured photo", ex);
                 lock (_captureLock)
                 {
-                    _captureTcs?.TrySetException(ex);
+                    tcs.TrySetException(ex);
                 }
             }
         }
