@@ -458,14 +458,14 @@ public static class PrintEngine
                 {
                     // Only job IDs missing from the pre-print snapshot are candidates, so jobs
                     // already queued by others are never tracked.
-                    var newJob = jobList
+                    var newJobs = jobList
                         .Where(j => !existingJobIds.Contains(j.JobIdentifier))
                         .ToList();
 
                     // Matching falls back from exact name, to substring name, to the current user
                     // as submitter. Within each step the highest ID is taken, which is the most
                     // recently added job.
-                    var byName = newJob
+                    var matchedJob = newJobs
                         .Where(j => string.Equals(j.Name, docName, StringComparison.OrdinalIgnoreCase)
                                  || string.Equals(j.JobName, docName, StringComparison.OrdinalIgnoreCase))
                         .OrderByDescending(j => j.JobIdentifier)
@@ -473,19 +473,19 @@ public static class PrintEngine
 
                     // Substring matching in either direction allows for spooler names that are
                     // truncated or decorated versions of the document name.
-                    byName ??= newJob
+                    matchedJob ??= newJobs
                         .Where(j => MatchesSubstring(j.Name, docName) || MatchesSubstring(j.JobName, docName))
                         .OrderByDescending(j => j.JobIdentifier)
                         .FirstOrDefault();
 
-                    byName ??= newJob
+                    matchedJob ??= newJobs
                         .Where(j => string.Equals(j.Submitter, Environment.UserName, StringComparison.OrdinalIgnoreCase))
                         .OrderByDescending(j => j.JobIdentifier)
                         .FirstOrDefault();
 
-                    if (byName is not null)
+                    if (matchedJob is not null)
                     {
-                        trackedJobId = byName.JobIdentifier;
+                        trackedJobId = matchedJob.JobIdentifier;
                     }
                     else if (stopWatch.ElapsedMilliseconds >= 1600)
                     {

@@ -84,7 +84,7 @@ namespace CameraControl.Core
         /// Nothing is started here. The HTTP server, shared memory, discovery and the watcher start
         /// in InitializeAsync.
         /// </summary>
-        public UniversalCameraManager(int httpPort = 58432)
+        public UniversalCameraManager(int httpPort = HttpLiveViewServer.DefaultPort)
         {
             _mmfFallback = new MmfLiveViewFallback();
             _httpServer = new HttpLiveViewServer(httpPort, GetCameraStreamStatuses);
@@ -179,8 +179,8 @@ namespace CameraControl.Core
             // 1. Discover Canon
             try
             {
-                var existingCanonClasses = _drivers.Values.OfType<CanonDriver>().ToList();
-                foreach (var driver in CanonDriver.DiscoverCameras(existingCanonClasses))
+                var existingCanonDrivers = _drivers.Values.OfType<CanonDriver>().ToList();
+                foreach (var driver in CanonDriver.DiscoverCameras(existingCanonDrivers))
                 {
                     driver.Disconnected += (s, e) => UnregisterDriverById(driver.CameraId);
                     RegisterDriverInstance(driver);
@@ -304,7 +304,7 @@ namespace CameraControl.Core
                 {
                     if (isSony || manufRaw.Contains("Sony", StringComparison.OrdinalIgnoreCase))
                     {
-                        for (int ni = 0; ni < WpdReconnectAttempts; ni++)
+                        for (int attempt = 0; attempt < WpdReconnectAttempts; attempt++)
                         {
                             var sonyCam = new SonyMtpCamera
                             {
@@ -325,7 +325,7 @@ namespace CameraControl.Core
                                 RegisterDriverInstance(driver);
                                 break;
                             }
-                            else if (ni < WpdReconnectAttempts - 1)
+                            else if (attempt < WpdReconnectAttempts - 1)
                             {
                                 Thread.Sleep(300);
                             }
@@ -335,7 +335,7 @@ namespace CameraControl.Core
                     {
                         Type targetDeviceClass = ResolveNikonDriverType(model);
 
-                        for (int ni = 0; ni < WpdReconnectAttempts; ni++)
+                        for (int attempt = 0; attempt < WpdReconnectAttempts; attempt++)
                         {
                             // A failed instantiation or Init is retried with a fresh instance,
                             // using the same 300 ms gap as the connect loop.
@@ -355,12 +355,12 @@ namespace CameraControl.Core
                                     RegisterDriverInstance(driver);
                                     break;
                                 }
-                                else if (ni < WpdReconnectAttempts - 1)
+                                else if (attempt < WpdReconnectAttempts - 1)
                                 {
                                     Thread.Sleep(300);
                                 }
                             }
-                            else if (ni < WpdReconnectAttempts - 1)
+                            else if (attempt < WpdReconnectAttempts - 1)
                             {
                                 Thread.Sleep(300);
                             }
@@ -868,7 +868,7 @@ namespace CameraControl.Core
                 // Sony bodies are paced at 20 ms per frame; Canon/Nikon use 28 ms.
                 int frameDelayMs = driver.Manufacturer.Equals("Sony", StringComparison.OrdinalIgnoreCase) ? 20 : 28;
                 var frameSw = System.Diagnostics.Stopwatch.StartNew();
-                var captureSw = System.Diagnostics.Stopwatch.StartNew();
+                var stallSw = System.Diagnostics.Stopwatch.StartNew();
                 int stallAttempts = 0;
                 try
                 {
@@ -878,7 +878,7 @@ namespace CameraControl.Core
                         // Hold off while a capture is in flight; the loop resumes once it completes.
                         if (IsCapturePaused(targetId!))
                         {
-                            captureSw.Restart();
+                            stallSw.Restart();
                             stallAttempts = 0;
                             Thread.Sleep(25);
                             continue;
@@ -899,7 +899,7 @@ namespace CameraControl.Core
                                     if (pooled.Length > 0)
                                     {
                                         frameSucceeded = true;
-                                        captureSw.Restart();
+                                        stallSw.Restart();
                                         stallAttempts = 0;
 
                                         long frameId = Interlocked.Increment(ref _globalFrameId);
@@ -945,10 +945,10 @@ namespace CameraControl.Core
                         if (token.IsCancellationRequested) break;
 
                         // Stall detection & recovery
-                        if (!frameSucceeded && !IsCapturePaused(targetId!) && captureSw.ElapsedMilliseconds >= 5000)
+                        if (!frameSucceeded && !IsCapturePaused(targetId!) && stallSw.ElapsedMilliseconds >= 5000)
                         {
                             stallAttempts++;
-                            captureSw.Restart();
+                            stallSw.Restart();
                             BaseCameraDevice.Log.Warn($"LiveView stall detected for {driver.CameraId} (attempt {stallAttempts}/3); restarting EVF.");
                             try { driver.StartLiveView(); } catch { }
                             if (stallAttempts >= 3)

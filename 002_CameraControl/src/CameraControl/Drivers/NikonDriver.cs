@@ -679,11 +679,11 @@ namespace CameraControl.Drivers
 
                     ["properties"] = new Dictionary<string, object>
                     {
-                        ["iso"] = kc(_nikonBase.IsoNumber),
-                        ["shutterspeed"] = kc(_nikonBase.ShutterSpeed),
-                        ["aperture"] = kc(_nikonBase.FNumber),
-                        ["whitebalance"] = kc(_nikonBase.WhiteBalance),
-                        ["ae_mode"] = kc(_nikonBase.Mode)
+                        ["iso"] = ExtractPropertyData(_nikonBase.IsoNumber),
+                        ["shutterspeed"] = ExtractPropertyData(_nikonBase.ShutterSpeed),
+                        ["aperture"] = ExtractPropertyData(_nikonBase.FNumber),
+                        ["whitebalance"] = ExtractPropertyData(_nikonBase.WhiteBalance),
+                        ["ae_mode"] = ExtractPropertyData(_nikonBase.Mode)
                     }
                 };
             }
@@ -718,7 +718,7 @@ namespace CameraControl.Drivers
         /// A property counts as supported when it has at least one choice, and as writable when it
         /// is also enabled; "choices" is the count, not the list.
         /// </summary>
-        internal static Dictionary<string, object> kc<T>(PropertyValue<T> prop)
+        internal static Dictionary<string, object> ExtractPropertyData<T>(PropertyValue<T> prop)
         {
             int count = prop?.Values?.Count ?? 0;
             bool supported = prop != null && count > 0;

@@ -171,9 +171,9 @@ namespace CameraControl.Streaming
 
                 if (frame.TryAddRef())
                 {
-                    if (_latestFrames.TryGetValue(cameraId, out var oldCam))
+                    if (_latestFrames.TryGetValue(cameraId, out var previous))
                     {
-                        oldCam.Frame.Release();
+                        previous.Frame.Release();
                     }
                     _latestFrames[cameraId] = (frame, frameId);
                 }

@@ -101,7 +101,7 @@ namespace CameraControl.Streaming
 
                 // Ensure the frame fits within the allocated file boundaries
                 int writeLength = Math.Min(length, _fileSize - HeaderSize);
-                int trailumId = unchecked((int)(frameId & 0x7FFFFFFF));
+                int headerFrameId = unchecked((int)(frameId & 0x7FFFFFFF));
 
                 try
                 {
@@ -120,7 +120,7 @@ namespace CameraControl.Streaming
 
                     // Step 4: Write the count/frameId LAST as a sequence guard so that readers 
                     // know the frame data is fully populated before exposing the frame ID.
-                    _accessor.Write(4, trailumId);
+                    _accessor.Write(4, headerFrameId);
 
                     return true;
                 }
