@@ -244,9 +244,8 @@ public class CameraManager
             }
 
             // CRITICAL: Tell camera to save to PC only (not dual SD card + PC)
-            uint saveToPC = EDSDK.kEdsSaveTo_Host; // 0x02
             // The data size argument is 4 bytes because the SaveTo value is a uint.
-            var saveResult = EDSDK.EdsSetPropertyData(_camera, EDSDK.kEdsPropID_SaveTo, 0, 4, saveToPC);
+            var saveResult = EDSDK.EdsSetPropertyData(_camera, EDSDK.kEdsPropID_SaveTo, 0, 4, EDSDK.kEdsSaveTo_Host);
             if (saveResult == EDSDK.EDS_ERR_OK)
             {
                 // After setting SaveTo, SDK requires setting capacity
@@ -373,7 +372,7 @@ public class CameraManager
                 uint val = 0;
                 EDSDK.EdsGetPropertyData(_camera, EDSDK.kEdsPropID_Evf_OutputDevice, 0, out val);
                 // Only the PC bit is cleared, which leaves any other output device unchanged.
-                val &= ~(uint)EDSDK.EvfOutputDevice_PC;
+                val &= ~EDSDK.EvfOutputDevice_PC;
                 EDSDK.EdsSetPropertyData(_camera, EDSDK.kEdsPropID_Evf_OutputDevice, 0, 4, val);
             }
 
@@ -483,7 +482,7 @@ public class CameraManager
             _mmf = MemoryMappedFile.CreateFromFile(
                 _sharedMemoryFileStream,
                 null,
-                5 * 1024 * 1024,
+                CameraControl.Streaming.MmfLiveViewFallback.DefaultFileSize,
                 MemoryMappedFileAccess.ReadWrite,
                 HandleInheritability.None,
                 false
@@ -491,7 +490,7 @@ public class CameraManager
 
             // The fixed file name means only one live-view writer exists per user temp folder.
             // FileMode.Create truncates any file left behind by an earlier run.
-            _accessor = _mmf.CreateViewAccessor(0, 5 * 1024 * 1024, MemoryMappedFileAccess.Write);
+            _accessor = _mmf.CreateViewAccessor(0, CameraControl.Streaming.MmfLiveViewFallback.DefaultFileSize, MemoryMappedFileAccess.Write);
         }
         catch (Exception ex)
         {
@@ -512,7 +511,7 @@ public class CameraManager
             _accessor.Write(4, frameId);                 // [4-7] Frame ID
             // The header is written before the data with no lock or sequence marker, so a reader
             // may see a new length together with old or partial data.
-            _accessor.WriteArray(8, jpegData, 0, jpegData.Length); // [8+] Data
+            _accessor.WriteArray(CameraControl.Streaming.MmfLiveViewFallback.HeaderSize, jpegData, 0, jpegData.Length); // [8+] Data
         }
         catch (Exception ex)
         {
@@ -566,7 +565,7 @@ public class CameraManager
 
         // Parameter 3 presses the button fully and 0 releases it. The release is sent even if the
         // camera is still busy, and its result is ignored.
-        var result = Execute(() => EDSDK.EdsSendCommand(_camera, EDSDK.kEdsCameraCommand_PressShutterButton, 3));
+        var result = Execute(() => EDSDK.EdsSendCommand(_camera, EDSDK.kEdsCameraCommand_PressShutterButton, (int)EDSDK.EdsShutterButton.EdsCameraCommand_ShutterButton_Completely));
 
         if (result != EDSDK.EDS_ERR_OK)
         {
@@ -574,7 +573,7 @@ public class CameraManager
             throw new Exception($"Shutter trigger failed with error code: 0x{result:X}");
         }
 
-        Execute(() => EDSDK.EdsSendCommand(_camera, EDSDK.kEdsCameraCommand_PressShutterButton, 0));
+        Execute(() => EDSDK.EdsSendCommand(_camera, EDSDK.kEdsCameraCommand_PressShutterButton, (int)EDSDK.EdsShutterButton.EdsCameraCommand_ShutterButton_OFF));
 
         // The wait holds no thread. The source is completed from DownloadDirectoryItem when the
         // transfer event arrives.
@@ -929,14 +928,14 @@ public class CameraManager
         // Levels outside 2 and 3, including 0 and negatives, fall back to the smallest step, 1.
         uint param = level switch
         {
-            2 => 2u,
-            3 => 3u,
-            _ => 1u
+            2 => EDSDK.EvfDriveLens_Near2,
+            3 => EDSDK.EvfDriveLens_Near3,
+            _ => EDSDK.EvfDriveLens_Near1
         };
 
         // 0x103 is passed with no connection check; with no camera the send fails and false is
         // returned.
-        return Execute(() => EDSDK.EdsSendCommand(_camera, 0x00000103u, unchecked((int)param)) == EDSDK.EDS_ERR_OK);
+        return Execute(() => EDSDK.EdsSendCommand(_camera, EDSDK.kEdsCameraCommand_DriveLensEvf, unchecked((int)param)) == EDSDK.EDS_ERR_OK);
     }
 
     public bool FocusFar(int level)
@@ -945,13 +944,13 @@ public class CameraManager
         // becomes 0x8002.
         uint param = level switch
         {
-            2 => 0x00008002u,
-            3 => 0x00008003u,
-            _ => 0x00008001u
+            2 => EDSDK.EvfDriveLens_Far2,
+            3 => EDSDK.EvfDriveLens_Far3,
+            _ => EDSDK.EvfDriveLens_Far1
         };
 
         // The unchecked cast keeps the bits as they are; these values fit in an int either way.
-        return Execute(() => EDSDK.EdsSendCommand(_camera, 0x00000103u, unchecked((int)param)) == EDSDK.EDS_ERR_OK);
+        return Execute(() => EDSDK.EdsSendCommand(_camera, EDSDK.kEdsCameraCommand_DriveLensEvf, unchecked((int)param)) == EDSDK.EDS_ERR_OK);
     }
 
     public bool Autofocus()
@@ -959,8 +958,8 @@ public class CameraManager
         return Execute(() => {
             // Parameter 1 starts the focus operation and 0 stops it. Only the start is checked,
             // and the stop is sent right away.
-            if (EDSDK.EdsSendCommand(_camera, 0x00000102u, 1) != EDSDK.EDS_ERR_OK) return false;
-            EDSDK.EdsSendCommand(_camera, 0x00000102u, 0);
+            if (EDSDK.EdsSendCommand(_camera, EDSDK.kEdsCameraCommand_DoEvfAf, 1) != EDSDK.EDS_ERR_OK) return false;
+            EDSDK.EdsSendCommand(_camera, EDSDK.kEdsCameraCommand_DoEvfAf, 0);
             return true;
         });
     }

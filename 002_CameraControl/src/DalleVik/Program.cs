@@ -67,7 +67,7 @@ public class Program
 
         // The manager is created and its events wired before InitializeAsync, so connect events
         // raised during discovery are reported.
-        _universalCameraManager = new CameraControl.Core.UniversalCameraManager(58432);
+        _universalCameraManager = new CameraControl.Core.UniversalCameraManager(CameraControl.Streaming.HttpLiveViewServer.DefaultPort);
         _universalCameraManager.CameraStateChanged += (sender, e) =>
         {
             try
@@ -76,7 +76,7 @@ public class Program
                 {
                     // The port is read at event time because the HTTP server may not exist yet;
                     // the constructor port is the fallback.
-                    var port = _universalCameraManager.HttpServer?.Port ?? 58432;
+                    var port = _universalCameraManager.HttpServer?.Port ?? CameraControl.Streaming.HttpLiveViewServer.DefaultPort;
                     SendStdout(new
                     {
                         type = "event",
@@ -294,24 +294,24 @@ public class Program
         string? defaultOutputFolder = null, 
         Action<object>? onEvent = null)
     {
-        var m = cmd.EffectiveCommand;
+        var commandName = cmd.EffectiveCommand;
         var response = new ResponseMessage
         {
             request_id = cmd.request_id,
-            command = m,
-            cmd = m,
+            command = commandName,
+            cmd = commandName,
             success = true
         };
 
-        // 58432 is the same port passed to the manager constructor, so URLs stay consistent when
+        // The default port is the one passed to the manager constructor, so URLs stay consistent when
         // no HTTP server object exists.
-        int httpPort = cameraManager.HttpServer?.Port ?? 58432;
+        int httpPort = cameraManager.HttpServer?.Port ?? CameraControl.Streaming.HttpLiveViewServer.DefaultPort;
 
         try
         {
             // Several commands have aliases (status/get_status, cameras/list_cameras,
             // near/focus_near and others); they share one case body, so changing one changes all.
-            switch (m.ToLowerInvariant())
+            switch (commandName.ToLowerInvariant())
             {
                 case "get_stream_url":
                 {
@@ -660,9 +660,8 @@ public class Program
 
                 case "get_capabilities":
                 {
-                    var capabilities = cameraManager.GetCapabilities(cmd.EffectiveCameraId);
                     response.success = true;
-                    response.data = capabilities;
+                    response.data = cameraManager.GetCapabilities(cmd.EffectiveCameraId);
                     break;
                 }
 
@@ -672,9 +671,8 @@ public class Program
                     // An empty property name is passed through when none of property, prop and value is
                     // given.
                     string prop = cmd.property ?? cmd.prop ?? cmd.value ?? "";
-                    var choices = cameraManager.GetPropertyChoices(cmd.EffectiveCameraId, prop);
                     response.success = true;
-                    response.data = choices;
+                    response.data = cameraManager.GetPropertyChoices(cmd.EffectiveCameraId, prop);
                     break;
                 }
 
@@ -698,7 +696,7 @@ public class Program
                     // An explicit property (or prop) field wins; otherwise the name after "set_" is used,
                     // e.g. set_iso becomes iso. For set_property without a property field, this
                     // yields "property".
-                    string property = cmd.property ?? cmd.prop ?? (m.StartsWith("set_", StringComparison.OrdinalIgnoreCase) ? m.Substring(4) : m);
+                    string property = cmd.property ?? cmd.prop ?? (commandName.StartsWith("set_", StringComparison.OrdinalIgnoreCase) ? commandName.Substring(4) : commandName);
                     string value = cmd.value!;
                     // Blank values are rejected before reaching the camera.
                     if (string.IsNullOrWhiteSpace(value))
@@ -727,8 +725,7 @@ public class Program
                     // Steps come from level, else from value parsed as an integer, else 1. A
                     // non-numeric value silently becomes 1.
                     int steps = cmd.level.HasValue ? cmd.level.Value : (!string.IsNullOrWhiteSpace(cmd.value) && int.TryParse(cmd.value, out var parsed) ? parsed : 1);
-                    bool ok = cameraManager.FocusNear(cmd.EffectiveCameraId, steps);
-                    response.success = ok;
+                    response.success = cameraManager.FocusNear(cmd.EffectiveCameraId, steps);
                     break;
                 }
 
@@ -736,16 +733,14 @@ public class Program
                 case "far":
                 {
                     int steps = cmd.level.HasValue ? cmd.level.Value : (!string.IsNullOrWhiteSpace(cmd.value) && int.TryParse(cmd.value, out var parsed) ? parsed : 1);
-                    bool ok = cameraManager.FocusFar(cmd.EffectiveCameraId, steps);
-                    response.success = ok;
+                    response.success = cameraManager.FocusFar(cmd.EffectiveCameraId, steps);
                     break;
                 }
 
                 case "autofocus":
                 case "af":
                 {
-                    bool ok = cameraManager.AutoFocus(cmd.EffectiveCameraId);
-                    response.success = ok;
+                    response.success = cameraManager.AutoFocus(cmd.EffectiveCameraId);
                     break;
                 }
 
@@ -758,9 +753,9 @@ public class Program
                     // Any other set_<name> command is forwarded as a property write. A blank value
                     // falls through to the unknown-command error, not to the empty-value error
                     // used above.
-                    if (m.StartsWith("set_", StringComparison.OrdinalIgnoreCase))
+                    if (commandName.StartsWith("set_", StringComparison.OrdinalIgnoreCase))
                     {
-                        string property = m.Substring(4);
+                        string property = commandName.Substring(4);
                         string? value = cmd.value;
                         if (!string.IsNullOrWhiteSpace(value))
                         {
@@ -779,7 +774,7 @@ public class Program
                     }
 
                     response.success = false;
-                    response.error = $"Unknown command: '{m}'";
+                    response.error = $"Unknown command: '{commandName}'";
                     break;
             }
         }

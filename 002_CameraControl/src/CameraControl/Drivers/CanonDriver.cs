@@ -907,7 +907,7 @@ namespace CameraControl.Drivers
                 // The PC output bit is set as the whole value, replacing any other output device.
                 if (device != EDSDK.EvfOutputDevice_PC)
                 {
-                    EDSDK.EdsSetPropertyData(_camera, EDSDK.PropID_Evf_OutputDevice, 0, 4, (uint)EDSDK.EvfOutputDevice_PC);
+                    EDSDK.EdsSetPropertyData(_camera, EDSDK.PropID_Evf_OutputDevice, 0, 4, EDSDK.EvfOutputDevice_PC);
                 }
 
                 _isLiveViewRunning = true;

@@ -325,7 +325,7 @@ namespace CameraControl.Drivers
                     }
 
                     // If nothing matched, fall back to skipping a four-byte header. The length
-                    // check at 264 guarantees at least one byte remains after it.
+                    // check above guarantees at least one byte remains after it.
                     if (jpegStart < 0 || jpegStart >= imageData.Length) jpegStart = 4;
 
                     // A frame that already starts at the marker is handed over without copying.

@@ -590,16 +590,16 @@ namespace CameraControl.Hotplug
                 else if (nikonCamera != null)
                 {
                     // Send Nikon vendor operation 0x90C8 GetDeviceReady
-                    resultCode = nikonCamera.ExecuteWithNoData(0x90C8);
+                    resultCode = nikonCamera.ExecuteWithNoData(NIKON_CMD_DEVICEREADY);
                 }
                 else
                 {
                     // Stub for tests: success
-                    resultCode = 0x2001;
+                    resultCode = PTP_RC_OK;
                 }
 
                 // Zero and the PTP OK code both count as ready.
-                if (resultCode == 0 || resultCode == 0x2001)
+                if (resultCode == 0 || resultCode == PTP_RC_OK)
                 {
                     BaseCameraDevice.Log.Debug($"Nikon 0x90C8 DeviceReady confirmed on attempt {retry + 1}/{maxRetries}");
                     return true;
@@ -818,7 +818,7 @@ namespace CameraControl.Hotplug
                 {
                     // WM_CLOSE makes the window's WndProc exit the message loop, letting
                     // RunMessagePump finish.
-                    PostMessage(_notificationWindow.Handle, (uint)WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                    PostMessage(_notificationWindow.Handle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
                 }
 
                 // Waits at most three seconds; the window is disposed afterwards even if the
