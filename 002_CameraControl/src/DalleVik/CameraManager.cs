@@ -507,11 +507,14 @@ public class CameraManager
             // Layout: bytes 0–3 hold the frame length and bytes 4–7 the frame id, as little-endian
             // ints, followed by the JPEG from byte 8. A 120 000-byte frame fills bytes 8 to 120
             // 007.
-            _accessor.Write(0, jpegData.Length);         // [0-3] Size
-            _accessor.Write(4, frameId);                 // [4-7] Frame ID
-            // The header is written before the data with no lock or sequence marker, so a reader
-            // may see a new length together with old or partial data.
+            // The length is zeroed while the data is overwritten and set again after it, so a
+            // reader never sees a length together with old or partial data.
+            _accessor.Write(0, 0);
+            Thread.MemoryBarrier();
             _accessor.WriteArray(CameraControl.Streaming.MmfLiveViewFallback.HeaderSize, jpegData, 0, jpegData.Length); // [8+] Data
+            _accessor.Write(0, jpegData.Length);         // [0-3] Size
+            Thread.MemoryBarrier();
+            _accessor.Write(4, frameId);                 // [4-7] Frame ID
         }
         catch (Exception ex)
         {
