@@ -86,7 +86,7 @@ namespace Helpers.Classes
         private string _mqttId;
         private string _registrationEmail;
         private string _registrationSerial;
-        private string _seurityPin;
+        private string _securityPin;
         private string _clientId;
         private bool _hardwareAcceleration;
         private string _imagesPath;
@@ -639,8 +639,8 @@ namespace Helpers.Classes
 
         public string SecurityPin
         {
-            get { return _seurityPin; }
-            set { _seurityPin = value; NotifyPropertyChanged("SecurityPin"); }
+            get { return _securityPin; }
+            set { _securityPin = value; NotifyPropertyChanged("SecurityPin"); }
         }
 
         public string ClientId
@@ -1209,14 +1209,14 @@ namespace Helpers.Classes
                     // A temporary file name is borrowed only for its file name part. The probe
                     // file is created inside the target folder, so the test shows whether that
                     // folder itself can be written.
-                    var exitFile = Path.Combine(dataDirectory, Path.GetFileName(DirectoryUtility.GetNewTempFileFullPath()));
+                    var probeFile = Path.Combine(dataDirectory, Path.GetFileName(DirectoryUtility.GetNewTempFileFullPath()));
 
-                    using (StreamWriter writer = File.CreateText(exitFile))
+                    using (StreamWriter writer = File.CreateText(probeFile))
                     {
                         writer.WriteLine("dslrBooth");
                     }
 
-                    File.Delete(exitFile);
+                    File.Delete(probeFile);
                 }
                 catch (Exception)
                 {
@@ -1236,16 +1236,16 @@ namespace Helpers.Classes
             {
                 // The write probe is the final check. Any exception while creating or deleting the
                 // file rejects the folder.
-                var exitFile = Path.Combine(imagesPath, Path.GetFileName(DirectoryUtility.GetNewTempFileFullPath()));
+                var probeFile = Path.Combine(imagesPath, Path.GetFileName(DirectoryUtility.GetNewTempFileFullPath()));
 
                 try
                 {
-                    using (StreamWriter writer = File.CreateText(exitFile))
+                    using (StreamWriter writer = File.CreateText(probeFile))
                     {
                         writer.WriteLine("dslrBooth");
                     }
 
-                    File.Delete(exitFile);
+                    File.Delete(probeFile);
                 }
                 catch (Exception)
                 {
@@ -1296,14 +1296,14 @@ namespace Helpers.Classes
                     {
                         // First try to write the file in a folder outside of OneDrive.
                         DirectoryUtility.CreateFolder(dataDirectory);
-                        var exitFile = Path.Combine(dataDirectory, Path.GetFileName(DirectoryUtility.GetNewTempFileFullPath()));
+                        var probeFile = Path.Combine(dataDirectory, Path.GetFileName(DirectoryUtility.GetNewTempFileFullPath()));
 
-                        using (StreamWriter writer = File.CreateText(exitFile))
+                        using (StreamWriter writer = File.CreateText(probeFile))
                         {
                             writer.WriteLine("dslrBooth");
                         }
 
-                        File.Delete(exitFile);
+                        File.Delete(probeFile);
                     }
                     catch (Exception)
                     {
@@ -1321,16 +1321,16 @@ namespace Helpers.Classes
                 }
                 else
                 {
-                    var exitFile = Path.Combine(exportsPath, Path.GetFileName(DirectoryUtility.GetNewTempFileFullPath()));
+                    var probeFile = Path.Combine(exportsPath, Path.GetFileName(DirectoryUtility.GetNewTempFileFullPath()));
 
                     try
                     {
-                        using (StreamWriter writer = File.CreateText(exitFile))
+                        using (StreamWriter writer = File.CreateText(probeFile))
                         {
                             writer.WriteLine("dslrBooth");
                         }
 
-                        File.Delete(exitFile);
+                        File.Delete(probeFile);
                     }
                     catch (Exception)
                     {

@@ -521,10 +521,10 @@ namespace Helpers.Classes
 
                 if (Asset.IsAssetV7IdForVirtualAttendantBuiltInAsset(assetId))
                 {
-                    string folder0 = AppDirectories.VirtualAttendantContent;
+                    string virtualAttendantContentFolder = AppDirectories.VirtualAttendantContent;
                     string virtualAttendantFolderName = Asset.GetVirtualAttendantFolderNameFromV7Id(assetId);
                     string virtualAttendantFileName = Asset.GetVirtualAttendantFileNameFromV7Id(assetId);
-                    return System.IO.Path.Combine(folder0, virtualAttendantFolderName, "Previews", virtualAttendantFileName + ".png");
+                    return System.IO.Path.Combine(virtualAttendantContentFolder, virtualAttendantFolderName, "Previews", virtualAttendantFileName + ".png");
                 }
             }
             else if (assetType == BoothAssetTypeEnum.DigitalProp && Asset.IsAssetV7IdForDigitalPropBuiltInAsset(assetId))

@@ -33,10 +33,10 @@ namespace Helpers.Classes
             // Any IO or access failure here aborts the whole resolve with
             // DeviceIdStorageUnavailableException, so the fallback store is never consulted when
             // the primary store cannot be reached at all.
-            var registryRead = ReadOrThrow(store);
-            if (!string.IsNullOrEmpty(registryRead.Value))
+            var primaryRead = ReadOrThrow(store);
+            if (!string.IsNullOrEmpty(primaryRead.Value))
             {
-                return registryRead.Value;
+                return primaryRead.Value;
             }
 
             // The fallback is read only when the primary holds no usable value, so an id in the
@@ -49,7 +49,7 @@ namespace Helpers.Classes
 
             // Both reads came back empty here; these branches only log that an earlier id is being
             // replaced, and minting goes ahead either way.
-            if (registryRead.Outcome == DeviceIdReadOutcome.ExistedButCouldNotBeUsed)
+            if (primaryRead.Outcome == DeviceIdReadOutcome.ExistedButCouldNotBeUsed)
             {
                 Log.Error("This machine already had a device id, but it could not be used (see the read error above) - most likely a disk image restore or an in-place Windows reset invalidated the machine's encryption key. Minting a replacement; this machine may show as an additional device until support merges it.");
             }

@@ -356,9 +356,9 @@ namespace Helpers.Classes
             return Path.Combine(AppDirectories.VideoAnimatedOverlaysContent, baseName);
         }
 
-        public static bool IsAssetIdForThemeTemplateBuiltInAsset(string url)
+        public static bool IsAssetIdForThemeTemplateBuiltInAsset(string assetId)
         {
-            return ThemeTemplateBuiltInEventAssetIds.Contains(url);
+            return ThemeTemplateBuiltInEventAssetIds.Contains(assetId);
         }
 
         public static bool IsAssetIdAUrl(string assetId)

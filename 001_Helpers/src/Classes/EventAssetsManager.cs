@@ -278,8 +278,8 @@ public class EventAssetsManager
                 // Drops the last two characters of the file name, which hold the orientation
                 // suffix, so all orientations share one preview. Names shorter than two characters
                 // would throw here.
-                var videoAnimatedOvelayShortFileNameWithVariation = videoAnimatedOverlayFileName.Substring(0, videoAnimatedOverlayFileName.Length - 2);
-                return Path.Combine(videoAnimatedOverlayDirectory, "Previews", videoAnimatedOvelayShortFileNameWithVariation + ".jpg");
+                var videoAnimatedOverlayFileNameWithoutOrientation = videoAnimatedOverlayFileName.Substring(0, videoAnimatedOverlayFileName.Length - 2);
+                return Path.Combine(videoAnimatedOverlayDirectory, "Previews", videoAnimatedOverlayFileNameWithoutOrientation + ".jpg");
             }
         }
 

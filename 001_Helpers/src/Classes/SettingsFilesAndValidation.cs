@@ -521,9 +521,9 @@ namespace Helpers.Classes
             // Compact JSON of both objects is compared as strings. Any serialized difference,
             // including member order or the device stamp, counts as a change. Members that fail to
             // serialize are skipped on both sides.
-            string jsonSettings1 = JsonConvert.SerializeObject(oldSettings, Formatting.None, jsonSettings);
-            string currentSettings = JsonConvert.SerializeObject(this, Formatting.None, jsonSettings);
-            return jsonSettings1 != currentSettings;
+            string oldSettingsJson = JsonConvert.SerializeObject(oldSettings, Formatting.None, jsonSettings);
+            string currentSettingsJson = JsonConvert.SerializeObject(this, Formatting.None, jsonSettings);
+            return oldSettingsJson != currentSettingsJson;
         }
 
         public int GetRecommendedFpsForVideoTimelines()

@@ -128,9 +128,9 @@ namespace Helpers.Classes
                 }
             }
             this.GifAndBoomerang.SlowMoMp3SoundTrackAssetIds = new List<string>();
-            foreach (string imageUrl in eventPreferences.Config.CaptureSettings.Boomerang.SoundTracks)
+            foreach (string soundTrackUrl in eventPreferences.Config.CaptureSettings.Boomerang.SoundTracks)
             {
-                var assetId = LBEventPreferences.GetEventAssetIdFromUri(imageUrl);
+                var assetId = LBEventPreferences.GetEventAssetIdFromUri(soundTrackUrl);
                 if (!string.IsNullOrEmpty(assetId))
                 {
                     this.GifAndBoomerang.SlowMoMp3SoundTrackAssetIds.Add(assetId);
@@ -412,9 +412,9 @@ namespace Helpers.Classes
                     // Only the first overlay whose asset id starts with the matching prefix is
                     // used. Overlay order therefore decides which one wins when several share the
                     // same identifier.
-                    foreach (var imageUrl2 in eventPreferences.Config.GreenScreen.OverlayImages)
+                    foreach (var overlayImageUrl in eventPreferences.Config.GreenScreen.OverlayImages)
                     {
-                        var candidateOverlayId = LBEventPreferences.GetEventAssetIdFromUri(imageUrl2);
+                        var candidateOverlayId = LBEventPreferences.GetEventAssetIdFromUri(overlayImageUrl);
 
                         if (candidateOverlayId.StartsWith(overlayPrefix, StringComparison.Ordinal))
                         {
@@ -519,12 +519,12 @@ namespace Helpers.Classes
             VirtualAttendant.DuringProcessingAssetId = LBEventPreferences.GetVirtualAttendantEventAssetIdFromUri(eventPreferences.Config.VirtualAttendent.Custom.BeforeProcessing, helper);
             VirtualAttendant.CountdownVideoAssetId = LBEventPreferences.GetVirtualAttendantEventAssetIdFromUri(eventPreferences.Config.VirtualAttendent.Custom.CountdownVideo, helper);
 
-            LBThemeTemplate Template = eventPreferences.Config.GuestUserInterface.StartScreen.ThemeTemplate;
+            LBThemeTemplate themeTemplate = eventPreferences.Config.GuestUserInterface.StartScreen.ThemeTemplate;
             // Start Screen
-            string TextSelectedCursiveSlowMoOr360= Template.GetTextForStartSlowMoOr360SessionButton();
-            string TextSelectedCursiveGIF = Template.GetTextForStartGIFSessionButton();
-            string TextSelectedCursivePrintOnly = Template.GetTextForStartPrintSessionSessionButton();
-            string TextSelectedCursiveVideo = Template.GetTextForStartVideoSessionButton();
+            string TextSelectedCursiveSlowMoOr360= themeTemplate.GetTextForStartSlowMoOr360SessionButton();
+            string TextSelectedCursiveGIF = themeTemplate.GetTextForStartGIFSessionButton();
+            string TextSelectedCursivePrintOnly = themeTemplate.GetTextForStartPrintSessionSessionButton();
+            string TextSelectedCursiveVideo = themeTemplate.GetTextForStartVideoSessionButton();
 
             this.TextSlowMoOr360 = TextSelectedCursiveSlowMoOr360;
             this.TextGIF = TextSelectedCursiveGIF;

@@ -939,28 +939,28 @@ namespace Helpers.Classes
 
 
 		/// <summary>
-		/// Holds the settings used for flash capture; the live view counterpart is kept separately
+		/// Holds the settings used for flash capture; the non-flash counterpart is kept separately
 		/// below. Both start as null until assigned.
 		/// </summary>
-		Classes.GreenScreenSettings _greenScreenSettings = null;
+		Classes.GreenScreenSettings _greenScreenFlashSettings = null;
 		public Classes.GreenScreenSettings GreenScreenFlashSettings
 		{
-			get { return this._greenScreenSettings; }
+			get { return this._greenScreenFlashSettings; }
 			set
 			{
-				this._greenScreenSettings = value;
+				this._greenScreenFlashSettings = value;
 				this.NotifyPropertyChanged( "GreenScreenFlashSettings" );
 			}
 		}
 		
 		
-		Classes.GreenScreenSettings _liveGreenScreenSettings = null;
+		Classes.GreenScreenSettings _greenScreenNonFlashSettings = null;
 		public Classes.GreenScreenSettings GreenScreenNonFlashSettings
 		{
-			get { return this._liveGreenScreenSettings; }
+			get { return this._greenScreenNonFlashSettings; }
 			set
 			{
-				this._liveGreenScreenSettings = value;
+				this._greenScreenNonFlashSettings = value;
 				this.NotifyPropertyChanged( "GreenScreenNonFlashSettings" );
 			}
 		}
@@ -1113,7 +1113,7 @@ namespace Helpers.Classes
 				this._IsBoomerang = value;
 				// Runs before the change notifications, so anything bound to IsBoomerang already
 				// sees the state after the no-session-type check.
-				this.IFNoneSessionTypeSelected();
+				this.EnablePhotoModeIfNoSessionTypeSelected();
 				this.NotifyPropertyChanged( "IsBoomerang" );
 				this.NotifyPropertyChanged( "IsSlowMoOr360ModeEnabled" );
 			}
@@ -1128,7 +1128,7 @@ namespace Helpers.Classes
 			set
 			{
 				this._IsVideo = value;
-				this.IFNoneSessionTypeSelected();
+				this.EnablePhotoModeIfNoSessionTypeSelected();
 				this.NotifyPropertyChanged( "IsVideo" );
 			}
 		}
@@ -1141,7 +1141,7 @@ namespace Helpers.Classes
 			set
 			{
 				this._IsOnlyGIF = value;
-				this.IFNoneSessionTypeSelected();
+				this.EnablePhotoModeIfNoSessionTypeSelected();
 				this.NotifyPropertyChanged( "IsOnlyGIF" );
 			}
 		}
@@ -1155,7 +1155,7 @@ namespace Helpers.Classes
 			set
 			{
 				this._isPhotoModeEnabled = value;
-				this.IFNoneSessionTypeSelected();
+				this.EnablePhotoModeIfNoSessionTypeSelected();
 				this.NotifyPropertyChanged( "IsPhotoModeEnabled" );
 			}
 		}
@@ -1172,7 +1172,7 @@ namespace Helpers.Classes
 			set
 			{
 				this._isAutomaticAnimatedGIFGenerationEnabled = value;
-				this.IFNoneSessionTypeSelected();
+				this.EnablePhotoModeIfNoSessionTypeSelected();
 				this.NotifyPropertyChanged( "IsAutomaticAnimatedGIFGenerationEnabled" );
 			}
 		}
@@ -1523,10 +1523,10 @@ namespace Helpers.Classes
 				// The length doubles when reverse playback is on, because the clip plays forward
 				// and then backward. With BoomerangLength 3.5 and reverse on, the result is 3.5 *
 				// 1000 * 2 = 7000 ms; with reverse off it is 3500 ms.
-				int counter = (Settings.Instance.IsReverseVideoEnabled ? 2 : 1);
+				int playbackPassCount = (Settings.Instance.IsReverseVideoEnabled ? 2 : 1);
 				// The cast truncates toward zero, so a fractional millisecond is dropped: 1.2345
 				// seconds with reverse off gives 1234.
-				return (int)(this.BoomerangLength * 1000.0 * counter);
+				return (int)(this.BoomerangLength * 1000.0 * playbackPassCount);
 			}
 		}
 

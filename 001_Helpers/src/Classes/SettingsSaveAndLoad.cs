@@ -270,7 +270,7 @@ namespace Helpers.Classes
         /// Makes sure at least one session type is on; when none of the four is on, photo mode is
         /// turned on.
         /// </summary>
-        private void IFNoneSessionTypeSelected()
+        private void EnablePhotoModeIfNoSessionTypeSelected()
         {
             //If none is selected, set to photo mode
             if (!IsOnlyGIF && !IsPhotoModeEnabled && !IsSlowMoOr360ModeEnabled && !IsVideo)

@@ -607,10 +607,10 @@ namespace Helpers.Classes
             lbEventPreferences.Config.VirtualAttendent.Custom.AfterCapture = new List<string>();
             // After-capture clips are written to a fresh list, so their order follows
             // AfterCaptureAssetIds.
-            foreach (string beforeCountdownAssetId in this.VirtualAttendant.AfterCaptureAssetIds)
+            foreach (string afterCaptureAssetId in this.VirtualAttendant.AfterCaptureAssetIds)
             {
                 string afterCaptureAssetIdUri = LBEventPreferences.BuildUriForEventAssetId(
-                    lbEventPreferencesHelper, beforeCountdownAssetId, userId, eventId);
+                    lbEventPreferencesHelper, afterCaptureAssetId, userId, eventId);
                 lbEventPreferences.Config.VirtualAttendent.Custom.AfterCapture.Add(afterCaptureAssetIdUri);
             }
 

@@ -297,10 +297,10 @@ namespace Helpers.Classes
 		public static void ReEncodeVideoWithTwoPassEncoding(double videoDurationInSeconds, string videoFile, string resultFile)
 		{
 			var ffmpeg = Path.Combine(AppDirectories.InstallFolder, "ffmpeg.exe");
-			var tempFileHistory = Path.Combine(AppDirectories.Temp, Path.GetFileNameWithoutExtension(videoFile));
+			var passLogFilePrefix = Path.Combine(AppDirectories.Temp, Path.GetFileNameWithoutExtension(videoFile));
 
-			var stats_file = tempFileHistory + "-0.log";
-			var stats_file_temp = tempFileHistory + "-0.log.mbtree";
+			var stats_file = passLogFilePrefix + "-0.log";
+			var stats_file_temp = passLogFilePrefix + "-0.log.mbtree";
 
 			// -vcodec h264 : re-encode the video stream as H264
 			// -b:v {1}k : Limit Video at the desired Bitrate
@@ -317,7 +317,7 @@ namespace Helpers.Classes
 			var cmd = string.Format(
 				"-y {0} -pass 1 -passlogfile \"{1}\" -an -f mp4 nul ",
 				videoBaseSettings,
-				tempFileHistory);
+				passLogFilePrefix);
 
 			try
 			{
@@ -335,7 +335,7 @@ namespace Helpers.Classes
 					"-i \"{0}\" {1} -pass 2 -passlogfile \"{2}\" -c:a aac -b:a {3}k \"{4}\" ",
 					videoFile,
 					videoBaseSettings,
-					tempFileHistory,
+					passLogFilePrefix,
 					128,
 					resultFile);
 
@@ -569,9 +569,9 @@ namespace Helpers.Classes
 
 			var executor = new ProcessExecutor(Path.Combine(AppDirectories.InstallFolder, "ffmpeg.exe"), cmd, null, false);
 
-			var stdError = executor.Execute(false);
+			var result = executor.Execute(false);
 
-			return ParseVideoInfo(stdError.StdError.Split(new[] { Environment.NewLine }, StringSplitOptions.None),
+			return ParseVideoInfo(result.StdError.Split(new[] { Environment.NewLine }, StringSplitOptions.None),
 				videoFile, isAudioFile);
 		}
 
@@ -589,17 +589,17 @@ namespace Helpers.Classes
 			{
 				// We should parse something like
 				// Duration: 00:00:47.26, start: 0.000000, bitrate: 6026 kb/s
-				var first = durationLine.Substring(12, 2);
-				var second = durationLine.Substring(15, 2);
-				var third = durationLine.Substring(18, 2);
-				var forth = durationLine.Substring(21, 2);
+				var hoursText = durationLine.Substring(12, 2);
+				var minutesText = durationLine.Substring(15, 2);
+				var secondsText = durationLine.Substring(18, 2);
+				var hundredthsText = durationLine.Substring(21, 2);
 
-				var hours = int.Parse(first);
-				var minutes = int.Parse(second);
-				var seconds = int.Parse(third);
+				var hours = int.Parse(hoursText);
+				var minutes = int.Parse(minutesText);
+				var seconds = int.Parse(secondsText);
 				// The last field is hundredths of a second, so it is multiplied by 10 to get
 				// milliseconds. Example: "47.26" gives 47 s and 260 ms.
-				var milliseconds = int.Parse(forth) * 10;
+				var milliseconds = int.Parse(hundredthsText) * 10;
 
 				duration = new TimeSpan(0, hours, minutes, seconds, milliseconds);
 			}
@@ -703,40 +703,40 @@ namespace Helpers.Classes
 				// The pixel format keeps only the text before its first parenthesis, so
 				// "yuv420p(progressive)" compares as "yuv420p" in
 				// AreVideosCompatibleForConcatenateOperation.
-				var pixelFormatSpaceIndex = pixelFormatString.IndexOf('(');
-				var pixelFormat = pixelFormatSpaceIndex == -1
+				var pixelFormatParenthesisIndex = pixelFormatString.IndexOf('(');
+				var pixelFormat = pixelFormatParenthesisIndex == -1
 					? pixelFormatString
-					: pixelFormatString.Substring(0, pixelFormatSpaceIndex);
+					: pixelFormatString.Substring(0, pixelFormatParenthesisIndex);
 
 				startIndex = nextIndex + 1;
 				nextIndex = IndexOfNextCommaNotEnclosedInParenthesis(startIndex, videoInfoFirstChunkLine);
 				var resolutionPlusSarAndDar = videoInfoFirstChunkLine.Substring(startIndex, nextIndex - startIndex)
 					.Trim();
 
-				var frameWidthSeparatorString = resolutionPlusSarAndDar.IndexOf('x');
+				var xIndex = resolutionPlusSarAndDar.IndexOf('x');
 				var frameWidth =
-					int.Parse(resolutionPlusSarAndDar.Substring(0, frameWidthSeparatorString),
+					int.Parse(resolutionPlusSarAndDar.Substring(0, xIndex),
 						CultureInfo.InvariantCulture);
 
-				var spaceSeparatorString = resolutionPlusSarAndDar.IndexOf(' ');
+				var spaceIndex = resolutionPlusSarAndDar.IndexOf(' ');
 				// A space before the 'x' means the size token is not the plain "WxH" form. The
 				// space is then ignored and the height is read from everything after 'x'.
-				if (spaceSeparatorString != -1 && spaceSeparatorString <= frameWidthSeparatorString)
+				if (spaceIndex != -1 && spaceIndex <= xIndex)
 				{
 					Log.Warn(
 						$"[GetVideoInfo] Unexpected frame size format — space before 'x' in: \"{resolutionPlusSarAndDar}\" (file: {videoFile})");
-					spaceSeparatorString = -1;
+					spaceIndex = -1;
 				}
 
 				// tests show there is sometimes an extra null char at the end of the read token, if we do not skip it, the int parse will fail
-				var frameHeight = spaceSeparatorString == -1
+				var frameHeight = spaceIndex == -1
 					// ReSharper disable once ReplaceSubstringWithRangeIndexer
-					? int.Parse(resolutionPlusSarAndDar.Substring(frameWidthSeparatorString + 1),
+					? int.Parse(resolutionPlusSarAndDar.Substring(xIndex + 1),
 						CultureInfo.InvariantCulture)
 					// ReSharper disable once ReplaceSubstringWithRangeIndexer
 					: int.Parse(
-						resolutionPlusSarAndDar.Substring(frameWidthSeparatorString + 1,
-							spaceSeparatorString - frameWidthSeparatorString - 1),
+						resolutionPlusSarAndDar.Substring(xIndex + 1,
+							spaceIndex - xIndex - 1),
 						CultureInfo.InvariantCulture);
 
 				var sarStringIndex = resolutionPlusSarAndDar.IndexOf("SAR ", StringComparison.Ordinal);
@@ -1536,7 +1536,7 @@ namespace Helpers.Classes
 			var outputFrameInterval = (int)(1000.0 / outputFrameRateInFps);
 			double currentPartialIndex = 0;
 			var fileIndex = 0;
-			var timelineTotal = 0; //  Used to identify the current Timeline
+			var timelineIndex = 0;
 			double totalSourceTime = 0;
 			double totalTargetTime = 0;
 			var adjustedTimeLineDurationChargeOver = 0;
@@ -1552,10 +1552,10 @@ namespace Helpers.Classes
 				{
 					var jpgFullPath = jpgFiles[fileIndex];
 
-					// timelineTotal only advances inside the boundary test and the loop breaks as
+					// timelineIndex only advances inside the boundary test and the loop breaks as
 					// soon as it reaches the count. It therefore stays a valid index here, as long
 					// as videoTimelines is not empty.
-					var timeline = videoTimelines[timelineTotal];
+					var timeline = videoTimelines[timelineIndex];
 
 					var step = CalculateStep(inputVideoFrameRateInFps, outputFrameRateInFps, timeline.Speed,
 						speedRatioAppliedInVideo);
@@ -1573,7 +1573,7 @@ namespace Helpers.Classes
 					// Are we trying to go beyond the timeline ? If yes, switch to either next Timeline, or exit if there are no more Timelines left
 					if (totalSourceTime + inputFrameInterval > timeline.StartTimeInMilliseconds + timeline.DurationInMilliseconds)
 					{
-						timelineTotal++;
+						timelineIndex++;
 
 						// Store exact video duration
 						if (getExactVideoDurations)
@@ -1594,7 +1594,7 @@ namespace Helpers.Classes
 
 						// This check comes after the durations are stored so the last timeline
 						// still gets its adjusted values before the loop ends.
-						if (timelineTotal >= videoTimelines.Count)
+						if (timelineIndex >= videoTimelines.Count)
 						{
 							break;
 						}
@@ -1855,24 +1855,24 @@ namespace Helpers.Classes
 					// Calculate the width and height of the scaled image
 					int scaledWidth = (int)(bitmap.Width * ratio);
 					int scaledHeight = (int)(bitmap.Height * ratio);
-					using var resizedSourceAsFile =
+					using var resizedSourceBitmap =
 						WpfImageUtility.ResizeBitmapAndCenterOnTransparentBackground(bitmap,
 							640, 480,
 							scaledWidth, scaledHeight,
 							out _);
 					
 					// Setup transparent background bitmap
-					using var renderizedBitmap = new Bitmap(640, 480, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+					using var renderedBitmap = new Bitmap(640, 480, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 					// We prepare to draw
-					using (var g = Graphics.FromImage(renderizedBitmap))
+					using (var g = Graphics.FromImage(renderedBitmap))
 					{
 						// No blending since background is transparent due to use of resized bitmap, while at the same time retaining aspect ratio
 						g.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
-						g.DrawImage(resizedSourceAsFile, new Point(0, 0));
+						g.DrawImage(resizedSourceBitmap, new Point(0, 0));
 						g.DrawImage(overlayBitmap, new Point(0, 0));
 					}
 					// Save
-					renderizedBitmap.Save(resultFile);
+					renderedBitmap.Save(resultFile);
 				}
 
 				return resultFile;

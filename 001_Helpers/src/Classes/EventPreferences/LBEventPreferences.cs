@@ -687,7 +687,7 @@ namespace Helpers.Classes.EventPreferences
         {
             // An empty helper is passed only for the windows overlays, so their built-in table
             // lookup runs, against whatever a new helper holds.
-            LBEventPreferencesHelper empties = new LBEventPreferencesHelper();
+            LBEventPreferencesHelper eventPreferencesHelper = new LBEventPreferencesHelper();
             foreach(var layout in this.Config.CaptureSettings.PrintGif.Layouts)
             {
                 GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(layout, eventAssetIdsAndTypes, EventAssetTypeEnum.Template);
@@ -728,7 +728,7 @@ namespace Helpers.Classes.EventPreferences
             {
                 // All windows overlays are recorded as portrait regardless of their actual
                 // orientation.
-                GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(windowsVideoOverlay.Path, eventAssetIdsAndTypes, EventAssetTypeEnum.VideoAnimatedOverlayPortrait,empties);
+                GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(windowsVideoOverlay.Path, eventAssetIdsAndTypes, EventAssetTypeEnum.VideoAnimatedOverlayPortrait,eventPreferencesHelper);
             }
 
             GetEventAssetIdFromUriAndAddToListIfValidAndNotBuiltIn(this.Config.CaptureSettings.Boomerang.OverlayImage, eventAssetIdsAndTypes, EventAssetTypeEnum.BoomerangImageOverlay);

@@ -1,6 +1,6 @@
 using System;
 
-namespace Helpers.Classes.TurboJpegWrapper2;
+namespace Helpers.Classes.TurboJpegWrapper;
 
 /// <summary>
 /// Pointer arguments are nint so the delegate can be marshalled to native code.
