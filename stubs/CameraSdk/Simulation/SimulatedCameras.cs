@@ -1,5 +1,5 @@
 // Stand-in support, not a vendor SDK: the simulated cameras behind every SDK stand-in of this
-// assembly (EDSDKLib, NikonControl.Devices, PortableDeviceLib).
+// assembly (EDSDKLib, CameraControl.Devices, PortableDeviceLib).
 //
 // Which cameras are attached comes from the environment variable CAMERA_SIM:
 //   entries separated by ';' (or new lines), each entry  maker|model|serial

@@ -1,5 +1,5 @@
 using System.Text.Json.Serialization;
-using NikonControl.Devices;
+using CameraControl.Devices;
 
 namespace CameraControl.Core;
 

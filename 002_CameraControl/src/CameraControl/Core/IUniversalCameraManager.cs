@@ -1,4 +1,4 @@
-using NikonControl.Devices;
+using CameraControl.Devices;
 using CameraControl.Drivers;
 using PortableDeviceLib;
 

@@ -176,7 +176,7 @@ public static class PtpConflictResolver
             var summary = string.Join(", ", stopped);
             try
             {
-                NikonControl.Devices.BaseCameraDevice.Log.Info(
+                CameraControl.Devices.BaseCameraDevice.Log.Info(
                     $"[PtpConflictResolver] Stopped competing camera utilities locking USB PTP: {summary}");
             }
             catch

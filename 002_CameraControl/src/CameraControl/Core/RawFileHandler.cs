@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using NikonControl.Devices;
+using CameraControl.Devices;
 
 namespace CameraControl.Core;
 

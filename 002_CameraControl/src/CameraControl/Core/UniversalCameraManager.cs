@@ -8,11 +8,11 @@ using System.Threading.Tasks;
 using CameraControl.Drivers;
 using CameraControl.Hotplug;
 using CameraControl.Streaming;
-using NikonControl.Devices;
-using NikonControl.Devices.Canon;
-using NikonControl.Devices.Classes;
-using NikonControl.Devices.Nikon;
-using NikonControl.Devices.Sony;
+using CameraControl.Devices;
+using CameraControl.Devices.Canon;
+using CameraControl.Devices.Classes;
+using CameraControl.Devices.Nikon;
+using CameraControl.Devices.Sony;
 
 namespace CameraControl.Core
 {
@@ -250,7 +250,7 @@ namespace CameraControl.Core
 
                 // A serial that is already a driver key means the body is registered, so it is not
                 // connected again.
-                string serial = NikonControl.Devices.StaticHelper.GetSerial(deviceId) ?? "";
+                string serial = CameraControl.Devices.StaticHelper.GetSerial(deviceId) ?? "";
                 if (!string.IsNullOrWhiteSpace(serial) && _drivers.ContainsKey(serial.Trim()))
                 {
                     continue;

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using EDSDKLib;
 using CameraControl.Core;
 using CameraControl.Streaming;
-using NikonControl.Devices;
+using CameraControl.Devices;
 
 namespace CameraControl.Drivers
 {

@@ -1,6 +1,6 @@
 using CameraControl.Core;
 using CameraControl.Streaming;
-using NikonControl.Devices;
+using CameraControl.Devices;
 
 namespace CameraControl.Drivers;
 

@@ -7,12 +7,12 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using CameraControl.Core;
-using NikonControl.Devices.Classes;
+using CameraControl.Devices.Classes;
 
 namespace CameraControl.Drivers
 {
     /// <summary>
-    /// Nikon wrapper around the existing NikonControl.Devices.Nikon.NikonBase driver,
+    /// Nikon wrapper around the existing CameraControl.Devices.Nikon.NikonBase driver,
     /// with live view header handling and capture without autofocus.
     /// </summary>
     public class NikonDriver : ICameraDriver, IDisposable
@@ -22,7 +22,7 @@ namespace CameraControl.Drivers
         private const long CONST_CMD_GetObject = 0x1009;
         private const int CONST_PROP_AFModeSelect = 0xD161;
 
-        private readonly NikonControl.Devices.Nikon.NikonBase _nikonBase;
+        private readonly CameraControl.Devices.Nikon.NikonBase _nikonBase;
         private readonly string _cameraId;
         private readonly object _syncLock = new object();
         private readonly object _captureLock = new object();
@@ -30,18 +30,18 @@ namespace CameraControl.Drivers
         private bool _isLiveViewRunning;
         private TaskCompletionSource<string> _captureTcs;
 
-        private static readonly FieldInfo StillImageDeviceField = typeof(NikonControl.Devices.Nikon.NikonBase)
+        private static readonly FieldInfo StillImageDeviceField = typeof(CameraControl.Devices.Nikon.NikonBase)
             .GetField("_stillImageDevice", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
         public string CameraId => _cameraId;
         public string Manufacturer => "Nikon";
         public string Model => _nikonBase.DeviceName ?? "Nikon Camera";
-        public NikonControl.Devices.ICameraDevice Device => _nikonBase;
+        public CameraControl.Devices.ICameraDevice Device => _nikonBase;
         public bool IsConnected => _nikonBase.IsConnected;
         public bool IsBusy => _nikonBase.IsBusy;
         public bool IsLiveViewRunning => _isLiveViewRunning;
 
-        public NikonDriver(NikonControl.Devices.Nikon.NikonBase nikonBase, string cameraId = null)
+        public NikonDriver(CameraControl.Devices.Nikon.NikonBase nikonBase, string cameraId = null)
         {
             _nikonBase = nikonBase ?? throw new ArgumentNullException(nameof(nikonBase));
             // The id falls back to the camera serial number, then to "nikon_0", so every driver
@@ -138,7 +138,7 @@ namespace CameraControl.Drivers
             }
             catch (Exception ex)
             {
-                NikonControl.Devices.BaseCameraDevice.Log.Error("Error transferring Nikon captured photo", ex);
+                CameraControl.Devices.BaseCameraDevice.Log.Error("Error transferring Nikon captured photo", ex);
                 lock (_captureLock)
                 {
                     tcs.TrySetException(ex);
@@ -148,7 +148,7 @@ namespace CameraControl.Drivers
 
         private void OnNikonCaptureCompleted(object sender, EventArgs e)
         {
-            NikonControl.Devices.BaseCameraDevice.Log.Debug("Nikon capture sequence completed.");
+            CameraControl.Devices.BaseCameraDevice.Log.Debug("Nikon capture sequence completed.");
         }
 
         public CameraInfo GetCameraInfo()
@@ -167,7 +167,7 @@ namespace CameraControl.Drivers
                 }
                 catch (Exception ex)
                 {
-                    NikonControl.Devices.BaseCameraDevice.Log.Error("Failed to start Nikon LiveView", ex);
+                    CameraControl.Devices.BaseCameraDevice.Log.Error("Failed to start Nikon LiveView", ex);
                     throw;
                 }
             }
@@ -184,7 +184,7 @@ namespace CameraControl.Drivers
                 }
                 catch (Exception ex)
                 {
-                    NikonControl.Devices.BaseCameraDevice.Log.Warn("Failed to stop Nikon LiveView cleanly", ex);
+                    CameraControl.Devices.BaseCameraDevice.Log.Warn("Failed to stop Nikon LiveView cleanly", ex);
                 }
             }
         }
@@ -422,7 +422,7 @@ namespace CameraControl.Drivers
             }
             catch (Exception ex)
             {
-                NikonControl.Devices.BaseCameraDevice.Log.Warn("Direct non-AF opcode execution failed, falling back to CapturePhotoNoAf()", ex);
+                CameraControl.Devices.BaseCameraDevice.Log.Warn("Direct non-AF opcode execution failed, falling back to CapturePhotoNoAf()", ex);
                 _nikonBase.CapturePhotoNoAf();
             }
             finally
@@ -437,7 +437,7 @@ namespace CameraControl.Drivers
                     }
                     catch (Exception restoreEx)
                     {
-                        NikonControl.Devices.BaseCameraDevice.Log.Warn("Failed to restore original AFModeSelect property", restoreEx);
+                        CameraControl.Devices.BaseCameraDevice.Log.Warn("Failed to restore original AFModeSelect property", restoreEx);
                     }
                 }
 
@@ -503,7 +503,7 @@ namespace CameraControl.Drivers
             }
             catch (Exception ex)
             {
-                NikonControl.Devices.BaseCameraDevice.Log.Warn($"Nikon SetProperty for {lowerKey} failed: {ex.Message}");
+                CameraControl.Devices.BaseCameraDevice.Log.Warn($"Nikon SetProperty for {lowerKey} failed: {ex.Message}");
             }
 
             // False is returned for unknown names, for properties the camera does not expose, and

@@ -1,7 +1,7 @@
 using CameraControl.Core;
-using NikonControl.Devices;
-using NikonControl.Devices.Classes;
-using NikonControl.Devices.Sony;
+using CameraControl.Devices;
+using CameraControl.Devices.Classes;
+using CameraControl.Devices.Sony;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -10,7 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using BaseCameraDeviceType = NikonControl.Devices.BaseCameraDevice;
+using BaseCameraDeviceType = CameraControl.Devices.BaseCameraDevice;
 
 namespace CameraControl.Drivers
 {
@@ -60,7 +60,7 @@ namespace CameraControl.Drivers
             }
         }
 
-        public NikonControl.Devices.ICameraDevice Device { get { return _sonyCamera; } }
+        public CameraControl.Devices.ICameraDevice Device { get { return _sonyCamera; } }
 
         public bool IsConnected
         {
@@ -140,7 +140,7 @@ namespace CameraControl.Drivers
             }
         }
 
-        private void OnSonyPhotoCaptured(object sender, NikonControl.Devices.Classes.PhotoCapturedEventArgs eventArgs)
+        private void OnSonyPhotoCaptured(object sender, CameraControl.Devices.Classes.PhotoCapturedEventArgs eventArgs)
         {
             // Photos that arrive while no CapturePhotoAsync call is waiting are ignored. The lock
             // is released before the transfer so that the long file copy does not block the
@@ -286,7 +286,7 @@ namespace CameraControl.Drivers
             {
                 try
                 {
-                    NikonControl.Devices.Classes.LiveViewData data = _sonyCamera.GetLiveViewImage(false);
+                    CameraControl.Devices.Classes.LiveViewData data = _sonyCamera.GetLiveViewImage(false);
                     byte[] imageData = data?.ImageData;
                     // Frames of four bytes or fewer are dropped. This also keeps the reads of
                     // bytes 0 to 3 below within bounds.

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using NikonControl.Devices;
-using NikonControl.Devices.Nikon;
-using NikonControl.Devices.Sony;
+using CameraControl.Devices;
+using CameraControl.Devices.Nikon;
+using CameraControl.Devices.Sony;
 using EDSDKLib;
 
 namespace CameraControl.Hotplug
@@ -675,7 +675,7 @@ namespace CameraControl.Hotplug
         /// Sony: SonySDIOHandshake vendor operations polling loop.
         /// Runs the SDIO connection sequence and writes SDIO registers (0xD222, 0xD269) via 0x9205 until PC Remote is confirmed ready.
         /// </summary>
-        public static bool PollSonySdioHandshake(Func<bool> customCheck = null, NikonControl.Devices.Sony.SonyMtpCamera sonyCamera = null, int maxRetries = 35, int delayMs = 100)
+        public static bool PollSonySdioHandshake(Func<bool> customCheck = null, CameraControl.Devices.Sony.SonyMtpCamera sonyCamera = null, int maxRetries = 35, int delayMs = 100)
         {
             int retry = 0;
             for (retry = 0; retry < maxRetries; retry++)
@@ -691,7 +691,7 @@ namespace CameraControl.Hotplug
                     try
                     {
                         // Access inner StillImageDevice to perform SDIO handshake
-                        var deviceField = typeof(NikonControl.Devices.Sony.SonyMtpCamera)
+                        var deviceField = typeof(CameraControl.Devices.Sony.SonyMtpCamera)
                             .GetField("_stillImageDevice", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
                         // If the field is missing or not a StillImageDevice, this attempt counts

@@ -1,10 +1,10 @@
-// Stand-in for the camera device library's helper classes (namespace NikonControl.Devices.Classes):
+// Stand-in for the camera device library's helper classes (namespace CameraControl.Devices.Classes):
 // PropertyValue<T>, PhotoCapturedEventArgs and LiveViewData, with only what CameraControl calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace NikonControl.Devices.Classes
+namespace CameraControl.Devices.Classes
 {
     /// <summary>A camera setting shown as text: the current value and the values it may take.</summary>
     public class PropertyValue<T>

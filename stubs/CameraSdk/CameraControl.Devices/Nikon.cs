@@ -1,9 +1,9 @@
-// Stand-in for the camera device library's Nikon classes (namespace NikonControl.Devices.Nikon):
+// Stand-in for the camera device library's Nikon classes (namespace CameraControl.Devices.Nikon):
 // NikonBase and the model classes that UniversalCameraManager maps model names to. All models behave
 // alike here: a simulated body (see BaseCameraDevice).
-using NikonControl.Devices.Classes;
+using CameraControl.Devices.Classes;
 
-namespace NikonControl.Devices.Nikon
+namespace CameraControl.Devices.Nikon
 {
     public class NikonBase : BaseCameraDevice
     {

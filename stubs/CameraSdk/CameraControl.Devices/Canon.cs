@@ -1,8 +1,8 @@
-// Stand-in for the camera device library's Canon class (namespace NikonControl.Devices.Canon):
+// Stand-in for the camera device library's Canon class (namespace CameraControl.Devices.Canon):
 // CanonEos, named by the project's dependency check only (Canon bodies go through EDSDKLib here).
-using NikonControl.Devices.Classes;
+using CameraControl.Devices.Classes;
 
-namespace NikonControl.Devices.Canon
+namespace CameraControl.Devices.Canon
 {
     public class CanonEos : BaseCameraDevice
     {

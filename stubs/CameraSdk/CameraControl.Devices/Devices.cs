@@ -1,4 +1,4 @@
-// Stand-in for the camera device library's core types (namespace NikonControl.Devices): the device
+// Stand-in for the camera device library's core types (namespace CameraControl.Devices): the device
 // interface and base class, the device manager, StaticHelper.GetSerial and DeviceDescriptor, with only
 // what CameraControl and DalleVik call. The device classes work on the simulated cameras of
 // CameraSdk.Simulation.SimulatedCameras (see that file for the CAMERA_SIM setting).
@@ -9,9 +9,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using CameraSdk.Simulation;
 using log4net;
-using NikonControl.Devices.Classes;
+using CameraControl.Devices.Classes;
 
-namespace NikonControl.Devices
+namespace CameraControl.Devices
 {
     public interface ICameraDevice
     {

@@ -1,8 +1,8 @@
-// Stand-in for the camera device library's Sony class (namespace NikonControl.Devices.Sony):
+// Stand-in for the camera device library's Sony class (namespace CameraControl.Devices.Sony):
 // SonyMtpCamera, a simulated body (see BaseCameraDevice).
-using NikonControl.Devices.Classes;
+using CameraControl.Devices.Classes;
 
-namespace NikonControl.Devices.Sony
+namespace CameraControl.Devices.Sony
 {
     public class SonyMtpCamera : BaseCameraDevice
     {
