@@ -244,10 +244,9 @@ public class Asset : BaseClass
             // Substring throws when the stem is shorter than the computed length. An extension of
             // 25 or more characters keeps no stem characters. No exception
             // is caught here, so it reaches the FileName setter.
-            var compactedFileName =
+            CompactedFileName =
                 Path.GetFileNameWithoutExtension(FileName).Substring(0, Math.Max(0, _maxFileNameLength - extension.Length - 1)) +
                 "..." + extension;
-            CompactedFileName = compactedFileName;
             return;
         }
 
@@ -350,16 +349,14 @@ public class Asset : BaseClass
     {
         // The alphabet must stay identical to the one IsV7NanoId checks against. Otherwise newly
         // generated ids would fail validation.
-        var assetId = Nanoid.Generate(
+        return Nanoid.Generate(
             "_0123456789abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ",
             Asset.AssetIdLength);
-        return assetId;
     }
 
     public void GenerateAndSetV7NanoId()
     {
-        var newId = GetNewV7NanoId();
-        Id = newId;
+        Id = GetNewV7NanoId();
     }
 
     public static bool IsV7NanoId(string id)
@@ -483,18 +480,16 @@ public class Asset : BaseClass
 
     public static bool IsAssetV7IdForDigitalPropBuiltInAsset(string assetId)
     {
-        bool isBuiltInAsset =  assetId.StartsWith(
+        return assetId.StartsWith(
             $"{DigitalPropBuiltInAssetV7Prefix}{BuiltInAssetV7Separator}",
             StringComparison.Ordinal);
-        return isBuiltInAsset;
     }
 
     public static bool IsAssetV7IdForVideoAnimatedOverlayBuiltInAsset(string assetId)
     {
-        bool isBuiltInAsset = assetId.StartsWith(
+        return assetId.StartsWith(
             $"{VideoAnimatedOverlayBuiltInAssetV7Prefix}{BuiltInAssetV7Separator}",
             StringComparison.Ordinal);
-        return isBuiltInAsset;
     }
     
     public static string GetVirtualAttendantFileFullPathFromV7Id(string assetId)
@@ -524,8 +519,7 @@ public class Asset : BaseClass
     {
         // The resulting id never passes IsV7NanoId, because '|' is outside the nanoid alphabet.
         // This keeps built-in ids distinguishable from generated ones.
-        string newId = $"{DigitalPropBuiltInAssetV7Prefix}{BuiltInAssetV7Separator}{fileName}";
-        Id = newId;
+        Id = $"{DigitalPropBuiltInAssetV7Prefix}{BuiltInAssetV7Separator}{fileName}";
     }
 
     /// <summary>

@@ -209,8 +209,7 @@ namespace Helpers.Classes
         public static string GetAssetFullPathForFileName(BoothAssetTypeEnum assetType, string fileName)
         {
             string folder = GetAssetFolderForAssetType(assetType);
-            string assetFullPath = System.IO.Path.Combine(folder, fileName);
-            return assetFullPath;
+            return System.IO.Path.Combine(folder, fileName);
         }
 
         /// <summary>
@@ -270,8 +269,7 @@ namespace Helpers.Classes
         /// </summary>
         public static string GetAssetFileName(string assetId, string originalFileName)
         {
-            string assetFileName = GetAssetFileNamePrefix(assetId) + originalFileName;
-            return assetFileName;
+            return GetAssetFileNamePrefix(assetId) + originalFileName;
         }
 
         /// <summary>
@@ -280,8 +278,7 @@ namespace Helpers.Classes
         /// </summary>
         public static string GetAssetFileNamePrefix(string assetId)
         {
-            string assetV7FileNamePrefix = assetId + "-";
-            return assetV7FileNamePrefix;
+            return assetId + "-";
         }
 
         /// <summary>
@@ -291,8 +288,7 @@ namespace Helpers.Classes
         public static string GetAssetV7FullPathFromOriginalFileName(BoothAssetTypeEnum assetType, string assetId, string originalFileName)
         {
             string assetFileName = GetAssetFileName(assetId, originalFileName);
-            string assetFullPath = GetAssetFullPathForFileName(assetType, assetFileName);
-            return assetFullPath;
+            return GetAssetFullPathForFileName(assetType, assetFileName);
         }
 
         /// <summary>
@@ -325,8 +321,7 @@ namespace Helpers.Classes
 
             // The path is built whether or not the preview exists, and the Previews folder is not
             // created here.
-            string previewFile = System.IO.Path.Combine(System.IO.Path.Combine(GetAssetFolderForAssetType(assetType), "Previews"), assetId + ".png");
-            return previewFile;
+            return System.IO.Path.Combine(System.IO.Path.Combine(GetAssetFolderForAssetType(assetType), "Previews"), assetId + ".png");
         }
 
         /// <summary>
@@ -353,8 +348,7 @@ namespace Helpers.Classes
                 }
             }
 
-            string previewFile = System.IO.Path.Combine(System.IO.Path.Combine(GetAssetFolderForAssetType(assetType), "Previews"), assetId + ".png");
-            return previewFile;
+            return System.IO.Path.Combine(System.IO.Path.Combine(GetAssetFolderForAssetType(assetType), "Previews"), assetId + ".png");
         }
 
         /// <summary>
@@ -551,8 +545,7 @@ namespace Helpers.Classes
 
             // Reached by user assets of every remaining type, including virtual-attendant items
             // that are not built in.
-            string previewFile = System.IO.Path.Combine(GetAssetV7PreviewFolderForAssetType(assetType), assetId + ".png");
-            return previewFile;
+            return System.IO.Path.Combine(GetAssetV7PreviewFolderForAssetType(assetType), assetId + ".png");
         }
 
         public static string GetAssetV7PreviewFolderForAssetType(BoothAssetTypeEnum assetType)

@@ -78,7 +78,7 @@ namespace Helpers.Classes
                 ? newId
                 : TryWriteMintedIdentity(fallbackStore, fallbackMigrationStore, legacyHash, newId)
                     ? newId
-                    : (string)null;
+                    : null;
             // Reached only when neither location accepted both writes, so the caller never gets an
             // id that was not stored.
             return minted

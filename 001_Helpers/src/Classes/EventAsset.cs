@@ -272,9 +272,7 @@ namespace Helpers.Classes
         public void GenerateAndSetEventAssetId(Enums.EventAssetTypeEnum eventAssetType, string fileNameWithoutExtension, string extension)
         {
             var eventTimeStampId = GetNewTimeStampId(false);
-            var eventAssetId = BuildEventAssetId(eventTimeStampId, eventAssetType, fileNameWithoutExtension, extension, false);
-
-            Id = eventAssetId;
+            Id = BuildEventAssetId(eventTimeStampId, eventAssetType, fileNameWithoutExtension, extension, false);
         }
         public static string GenerateVirtualAttendantBuiltInEventAssetId(string virtualAttendantFolderName, string fileName)
         {
@@ -282,9 +280,7 @@ namespace Helpers.Classes
         }
         public void GenerateAndSetIdForVirtualAttendantBuiltInEventAsset(string virtualAttendantFolderName, string fileName)
         {
-            var virtualAttendantBuiltInEventAssetId = GenerateVirtualAttendantBuiltInEventAssetId(virtualAttendantFolderName, fileName);
-
-            Id = virtualAttendantBuiltInEventAssetId;
+            Id = GenerateVirtualAttendantBuiltInEventAssetId(virtualAttendantFolderName, fileName);
         }
 
         public static bool IsAssetIdForVirtualAttendantBuiltInAsset(string assetId)
@@ -344,8 +340,7 @@ namespace Helpers.Classes
 
         public void GenerateAndSetIdForVideoAnimatedOverlayBuiltInEventAsset(string fileName)
         {
-            var videoAnimatedOverlayBuiltInEventAssetId = GenerateVideoAnimatedOverlayBuiltInEventAssetId(fileName);
-            Id = videoAnimatedOverlayBuiltInEventAssetId;
+            Id = GenerateVideoAnimatedOverlayBuiltInEventAssetId(fileName);
         }
 
         public static string GetVideoAnimatedOverlayFileFullPathFromId(string assetId)

@@ -324,8 +324,7 @@ public class EventAssetsManager
             }
             else
             {
-                var eventAssetId = EventAsset.BuildEventAssetId(fixedTimeStampId, eventAssetType, fileNameWithoutExtension, extension, false);
-                eventAsset.Id = eventAssetId;
+                eventAsset.Id = EventAsset.BuildEventAssetId(fixedTimeStampId, eventAssetType, fileNameWithoutExtension, extension, false);
             }
 
             eventAsset.Type = assetType;

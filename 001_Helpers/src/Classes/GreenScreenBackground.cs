@@ -277,8 +277,8 @@ namespace Helpers.Classes
         /// </summary>
         private void Combine(WriteableBitmap bitmap, WriteableBitmap overlaybitmap)
         {
-            double calculatedScaleX = (double)bitmap.PixelWidth / (double)overlaybitmap.PixelWidth;
-            double calculatedScaleY = (double)bitmap.PixelHeight / (double)overlaybitmap.PixelHeight;
+            double calculatedScaleX = (double)bitmap.PixelWidth / overlaybitmap.PixelWidth;
+            double calculatedScaleY = (double)bitmap.PixelHeight / overlaybitmap.PixelHeight;
             double overlayMaxWidth = overlaybitmap.PixelWidth * (calculatedScaleX < calculatedScaleY ? calculatedScaleX : calculatedScaleY);
             double overlayMaxHeight = overlaybitmap.PixelHeight * (calculatedScaleX < calculatedScaleY ? calculatedScaleX : calculatedScaleY);
 

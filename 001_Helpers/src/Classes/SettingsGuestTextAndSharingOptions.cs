@@ -1634,7 +1634,7 @@ namespace Helpers.Classes
 				// Any name that maps to the None sharpen profile, including one not found by the
 				// lookup, is stored as the canonical None profile name, so the dropdown always
 				// finds a matching entry.
-				if ((Enums.SharpenProfileEnum)SharpenProfileForDropdown.GetSharpenProfileEnumByName(value) == Enums.SharpenProfileEnum.None)
+				if (SharpenProfileForDropdown.GetSharpenProfileEnumByName(value) == Enums.SharpenProfileEnum.None)
 				{
 					this._selectedSharpenProfile = SharpenProfileForDropdown.NoneProfileName;
 				}

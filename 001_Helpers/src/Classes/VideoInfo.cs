@@ -64,7 +64,6 @@ namespace Helpers.Classes
         public object Clone()
         {
             var videoInfo = (VideoInfo)this.MemberwiseClone();
-            videoInfo.Duration = new TimeSpan(this.Duration.Ticks);
             return videoInfo;
         }
         

@@ -139,8 +139,8 @@ namespace Helpers.Classes
 			// both sides. Example: source 1920x1080 to crop 640x480. widthRatio is 0.333 and
 			// heightRatio is 0.444, so the height becomes 480 and the width round(1920 * 0.444) =
 			// 853. That odd 853 becomes 852, then the crop takes the middle 640x480.
-			var widthRatio = (double)targetCropSize.Width / (double)sourceVideoSize.Width;
-			var heightRatio = (double)targetCropSize.Height / (double)sourceVideoSize.Height;
+			var widthRatio = (double)targetCropSize.Width / sourceVideoSize.Width;
+			var heightRatio = (double)targetCropSize.Height / sourceVideoSize.Height;
 
 			int scaleWidth, scaleHeight;
 

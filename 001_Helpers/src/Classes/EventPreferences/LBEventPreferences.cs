@@ -464,8 +464,7 @@ namespace Helpers.Classes.EventPreferences
             };
             // Property names are written in camelCase, so readers of this JSON must expect
             // camelCase keys.
-            var contractResolver = new CamelCasePropertyNamesContractResolver();
-            settings.ContractResolver = contractResolver;
+            settings.ContractResolver = new CamelCasePropertyNamesContractResolver();
             return JsonConvert.SerializeObject(this, Formatting.Indented, settings);
         }
 
@@ -664,8 +663,7 @@ namespace Helpers.Classes.EventPreferences
         /// </summary>
         public List<string> GetNewReferencedEventAssetIds(List<string> oldEventAssetIds, List<string> newEventAssetIds)
         {
-            IEnumerable<string> newEventAssetIdsEnumerable = newEventAssetIds.Except(oldEventAssetIds);
-            return [.. newEventAssetIdsEnumerable];
+            return [.. newEventAssetIds.Except(oldEventAssetIds)];
         }
 
         /// <summary>
@@ -674,8 +672,7 @@ namespace Helpers.Classes.EventPreferences
         /// </summary>
         public List<string> GetEventAssetIdsToBeDeleted(List<string> oldEventAssetIds, List<string> newEventAssetIds)
         {
-            IEnumerable<string> eventAssetIdsToBeDeleted = oldEventAssetIds.Except(newEventAssetIds);
-            return [.. eventAssetIdsToBeDeleted];
+            return [.. oldEventAssetIds.Except(newEventAssetIds)];
         }
 
         /// <summary>
