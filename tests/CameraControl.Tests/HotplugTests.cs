@@ -11,7 +11,7 @@ namespace CameraControl.Tests;
 [Collection("manager")]
 public class HotplugTests
 {
-    private const string CanonPath = @"\\?\USB#VID_04A9&PID_3294#HC002#{6ac27867-8444-4225-aa35-4e85361f4f8a}";
+    private const string CanonPath = @"\\?\USB#VID_04A9&PID_3294#HC002#{6ac27878-a6fa-4155-ba85-f98f491d4f33}";
 
     private readonly SimManagerFixture _f;
 
@@ -57,7 +57,7 @@ public class HotplugTests
 
     [Theory]
     [InlineData(@"\\?\USB#VID_04A9&PID_3294#1#{a5dcbf10-6530-11d2-901f-00c04fb951ed}", CameraBrandHint.Canon)]
-    [InlineData(@"\\?\usb#vid_04b0&pid_0442#2#{6ac27867-8444-4225-aa35-4e85361f4f8a}", CameraBrandHint.Nikon)]
+    [InlineData(@"\\?\usb#vid_04b0&pid_0442#2#{6ac27878-a6fa-4155-ba85-f98f491d4f33}", CameraBrandHint.Nikon)]
     [InlineData(@"\\?\USB#VID_054C&PID_0BD4#3#{6bdd1fc6-810f-11d0-bec7-08002be2092f}", CameraBrandHint.Sony)]
     [InlineData(@"\\?\USB#VID_046D&PID_C52B#4#{a5dcbf10-6530-11d2-901f-00c04fb951ed}", CameraBrandHint.Unknown)]
     [InlineData(null, CameraBrandHint.Unknown)]

@@ -37,7 +37,7 @@ namespace PortableDeviceLib
         {
             _cam = cam;
             string vid = cam.Maker == "Canon" ? "04a9&pid_32fd" : cam.Maker == "Nikon" ? "04b0&pid_0442" : cam.Maker == "Sony" ? "054c&pid_0bd4" : "0000&pid_0000";
-            DeviceId = $@"\\?\usb#vid_{vid}#{cam.Serial}#{{6ac27867-8444-4225-aa35-4e85361f4f8a}}";
+            DeviceId = $@"\\?\usb#vid_{vid}#{cam.Serial}#{{6ac27878-a6fa-4155-ba85-f98f491d4f33}}";
             Model = cam.Model;
             Manufacturer = cam.Maker + " Corporation";
         }

@@ -144,10 +144,10 @@ namespace DalleVik.Core
                 }
 
                 // 3. Brand Hint Detection
-                string canonPath = @"\\?\USB#VID_04A9&PID_32FD#123#{6ac27867-8444-4225-aa35-4e85361f4f8a}";
-                string nikonPath = @"\\?\USB#VID_04B0&PID_0442#456#{6ac27867-8444-4225-aa35-4e85361f4f8a}";
-                string sonyPath = @"\\?\USB#VID_054C&PID_0BD4#789#{6ac27867-8444-4225-aa35-4e85361f4f8a}";
-                string noBrandPath = @"\\?\USB#VID_1234&PID_5678#000#{6ac27867-8444-4225-aa35-4e85361f4f8a}";
+                string canonPath = @"\\?\USB#VID_04A9&PID_32FD#123#{6ac27878-a6fa-4155-ba85-f98f491d4f33}";
+                string nikonPath = @"\\?\USB#VID_04B0&PID_0442#456#{6ac27878-a6fa-4155-ba85-f98f491d4f33}";
+                string sonyPath = @"\\?\USB#VID_054C&PID_0BD4#789#{6ac27878-a6fa-4155-ba85-f98f491d4f33}";
+                string noBrandPath = @"\\?\USB#VID_1234&PID_5678#000#{6ac27878-a6fa-4155-ba85-f98f491d4f33}";
 
                 if (Win32DeviceWatcher.DetectBrandHint(canonPath) != CameraBrandHint.Canon ||
                     Win32DeviceWatcher.DetectBrandHint(nikonPath) != CameraBrandHint.Nikon ||
