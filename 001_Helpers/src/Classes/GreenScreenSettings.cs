@@ -180,7 +180,7 @@ namespace Helpers.Classes
             this.KeyColor = System.Windows.Media.Colors.Transparent;
             this.Auto = true;
             this.Sensitivity = 0.1f;
-            this.Smoothing = 0.01f;
+            this.Smoothing = MinSmoothing;
             this.UsingFlash = true;
             this.AdjustForFlash = true;
         }

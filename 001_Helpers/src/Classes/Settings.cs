@@ -492,7 +492,7 @@ namespace Helpers.Classes
         /// template id exists. With zero or one favorite it is 0, which matches
         /// TemplateUseLastOpenedTemplate. FavoriteTemplateIds must be non-null.
         /// </summary>
-        [JsonIgnore] public int ChoiceTemplate => this.FavoriteTemplateIds.Count > 1 ? 1 : 0;
+        [JsonIgnore] public int ChoiceTemplate => this.FavoriteTemplateIds.Count > 1 ? TemplateAllowGuestsToChooseTemplatesFromFavorites : TemplateUseLastOpenedTemplate;
 
         public string TextStart { get => _textStart; set { _textStart = value; this.NotifyPropertyChanged("TextStart"); } }
 

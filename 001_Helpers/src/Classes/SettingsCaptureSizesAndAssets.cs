@@ -219,8 +219,8 @@ namespace Helpers.Classes
                 // 1280x720 GIF is reported as 720 wide and 1280 high.
                 switch (LiveViewRotation)
                 {
-                    case 1:
-                    case 3:
+                    case Settings.LiveViewRotation90:
+                    case Settings.LiveViewRotation270:
                         return GifHeight;
                     default:
                         return GifWidth;
@@ -235,8 +235,8 @@ namespace Helpers.Classes
             {
                 switch (LiveViewRotation)
                 {
-                    case 1:
-                    case 3:
+                    case Settings.LiveViewRotation90:
+                    case Settings.LiveViewRotation270:
                         return GifWidth;
                     default:
                         return GifHeight;
@@ -353,8 +353,8 @@ namespace Helpers.Classes
                 // For example, Full HD with rotation 3 becomes 1080x1920.
                 switch (LiveViewRotation)
                 {
-                    case 1:
-                    case 3:
+                    case Settings.LiveViewRotation90:
+                    case Settings.LiveViewRotation270:
                         return VideoResolutionHeight;
                     default:
                         return VideoResolutionWidth;
@@ -369,8 +369,8 @@ namespace Helpers.Classes
             {
                 switch (LiveViewRotation)
                 {
-                    case 1:
-                    case 3:
+                    case Settings.LiveViewRotation90:
+                    case Settings.LiveViewRotation270:
                         return VideoResolutionWidth;
                     default:
                         return VideoResolutionHeight;
@@ -997,7 +997,7 @@ namespace Helpers.Classes
         public void Init()
         {
             // Marks the settings layout this object represents.
-            SchemaVersion = 4;
+            SchemaVersion = SchemaVersionForV81;
             ActiveDragDrop = false;
             SecondsFirstShots = 5;
             SecondsBetweenShots = 5;
@@ -1101,7 +1101,7 @@ namespace Helpers.Classes
             LiveViewGreenscreenEnable = false;
             PrintButtonVisible = true;
             EffectSetting = Enums.EffectSettingEnum.No;
-            LiveViewRotation = 0;
+            LiveViewRotation = Settings.LiveViewRotationNone;
             ClipLiveviewToTemplate = true;
             LiveviewMirror = true;
             StartScreenStretch = 3;
@@ -1123,7 +1123,7 @@ namespace Helpers.Classes
             EmailSettings = new EmailSettings { User = "", DefaultBody = "<h2>Here is your photo</h2>{image} <br>\n {share_icon}", DefaultSubject = @"Here is your photo" };
             GreenScreenBackgrounds = new List<GreenScreenBackground>();
             VideoTimelines = new List<VideoTimeline>();
-            SharingButtonLocation = 0;
+            SharingButtonLocation = SharingButtonLocationRight;
             SharingHideDoneButton = false;
             SharingShowOriginals = true;
             SharingShowLabels = true;
@@ -1141,7 +1141,7 @@ namespace Helpers.Classes
             FacebookAccessToken = "";
             TwitterEnable = true;
             TwitterMessage = "";
-            ThumbnailLocationIndex = 0;
+            ThumbnailLocationIndex = ThumbnailLocationBottom;
             ShowBrowseButton = true;
             GifNumberPhotos = 4;
             // These go through the clamping properties. Both values are already inside their

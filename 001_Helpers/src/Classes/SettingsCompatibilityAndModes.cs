@@ -24,7 +24,7 @@ public partial class Settings : BaseFieldClass
     {
         return new Settings
         {
-            SchemaVersion = 4,
+            SchemaVersion = SchemaVersionForV81,
             EmailSettings = legacySettings.EmailSettings,
             SecondsBetweenGroups = legacySettings.SecondsBetweenGroups,
             SecondsBetweenShots = legacySettings.SecondsBetweenShots,
@@ -313,11 +313,11 @@ public partial class Settings : BaseFieldClass
         // Only schemas in the range [3, 4) take the print-to-both value from AppSettings. Setting
         // SchemaVersion to 4 stops a second run from overwriting a value the user has since
         // changed.
-        if (SchemaVersion >= 3 && SchemaVersion < 4)
+        if (SchemaVersion >= SchemaVersionForV80 && SchemaVersion < SchemaVersionForV81)
         {
             // set correct print to both printer value based on value in AppSettings
             IsPrintToBothPrintersEnabled = AppSettings.Instance.PrintToBothPrinters;
-            SchemaVersion = 4;
+            SchemaVersion = SchemaVersionForV81;
         }
 
         // The country code falls back to "1" when AppSettings has none. The second check covers
@@ -443,7 +443,7 @@ public partial class Settings : BaseFieldClass
     private void CleanupMissingAssetsInList(ref List<string> assetIds, BoothAssetTypeEnum assetType)
     {
         // Lists from schemas before 3 are left untouched.
-        if (SchemaVersion < 3) return;
+        if (SchemaVersion < SchemaVersionForV80) return;
             
         // Ids are collected first and removed afterwards, because removing from a List<T> inside
         // its own foreach throws InvalidOperationException. List.Remove drops only the first

@@ -261,7 +261,7 @@ namespace Helpers.Classes
 
         public static string GetSettingsFileNamePrefix(string eventId)
         {
-            return eventId + "~";
+            return eventId + IdAndNameSeparator;
         }
 
         public static string GetSettingsFileNameForEvent(string eventId)
@@ -300,7 +300,7 @@ namespace Helpers.Classes
             }
             // This must match the "id~name" layout that the prefix search and the name parsers
             // below expect.
-            string oldNamingSettingsFullPath = Path.Combine(eventsDir, eventId + "~" + eventName + ".lcfg");
+            string oldNamingSettingsFullPath = Path.Combine(eventsDir, eventId + IdAndNameSeparator + eventName + ".lcfg");
             if (File.Exists(oldNamingSettingsFullPath))
             {
                 return oldNamingSettingsFullPath;
@@ -330,7 +330,7 @@ namespace Helpers.Classes
             string withoutExtension = Path.GetFileNameWithoutExtension(settingsFileName);
             // For "id~My Event.lcfg" this returns "My Event". Without '~', the whole name without
             // its extension is returned.
-            return withoutExtension.Substring(withoutExtension.IndexOf("~", StringComparison.Ordinal) + 1);
+            return withoutExtension.Substring(withoutExtension.IndexOf(IdAndNameSeparator, StringComparison.Ordinal) + 1);
         }
 
         public static string GetEventNameFromFile(string settingsFullPath)
@@ -361,7 +361,7 @@ namespace Helpers.Classes
             string fileName = Path.GetFileName(settingsFullPath);
             // Old-format files carry the name in the file name, so no read is needed. New-format
             // files must be opened to get the name.
-            if (fileName.Contains("~"))
+            if (fileName.Contains(IdAndNameSeparator))
             {
                 return Settings.GetEventNameFromSettingsFileName(fileName);
             }
@@ -370,13 +370,13 @@ namespace Helpers.Classes
 
         public static string GetEventIdFromSettingsFileName(string settingsFileName)
         {
-            if (!settingsFileName.Contains("~"))
+            if (!settingsFileName.Contains(IdAndNameSeparator))
             {
                 return Path.GetFileNameWithoutExtension(settingsFileName);
             }
             // For "abc~Party.lcfg" this returns "abc". Without '~', the id is the file name
             // without its extension.
-            return settingsFileName.Substring(0, settingsFileName.IndexOf("~", StringComparison.Ordinal));
+            return settingsFileName.Substring(0, settingsFileName.IndexOf(IdAndNameSeparator, StringComparison.Ordinal));
         }
 
         public bool SaveAs(string fileFullPath)
@@ -588,18 +588,18 @@ namespace Helpers.Classes
                 return false;
             }
             // The old format is detected only by a '~' in the file name, not in the folder path.
-            return Path.GetFileName(settingsFilePath).Contains("~");
+            return Path.GetFileName(settingsFilePath).Contains(IdAndNameSeparator);
         }
 
         public static bool IsSettingsFileNameValid(string settingsFileName)
         {
-            if (!settingsFileName.Contains("~"))
+            if (!settingsFileName.Contains(IdAndNameSeparator))
             {
                 // The id part must be at least 20 characters long. In old names this is the text
                 // before '~', in new names the whole name without its extension.
                 return Path.GetFileNameWithoutExtension(settingsFileName).Length >= 20;
             }
-            return settingsFileName.IndexOf("~", StringComparison.Ordinal) >= 20;
+            return settingsFileName.IndexOf(IdAndNameSeparator, StringComparison.Ordinal) >= 20;
         }
 
         public static bool IsLegacySettingsV7FileNameValid(string settingsFileName)

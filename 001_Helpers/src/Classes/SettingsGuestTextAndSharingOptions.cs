@@ -642,10 +642,10 @@ namespace Helpers.Classes
 				// other value get the landscape label.
 				switch (this.LiveViewRotation)
 				{
-					case 1:
-					case 3:
+					case Settings.LiveViewRotation90:
+					case Settings.LiveViewRotation270:
 						return SettingsText.Instance.SettingsVideoLabel_Rectangle_720p_9x16;
-					case 0:
+					case Settings.LiveViewRotationNone:
 					default:
 						return SettingsText.Instance.SettingsVideoLabel_Rectangle_720p;
 				}
@@ -660,10 +660,10 @@ namespace Helpers.Classes
 				// else is landscape.
 				switch (this.LiveViewRotation)
 				{
-					case 1:
-					case 3:
+					case Settings.LiveViewRotation90:
+					case Settings.LiveViewRotation270:
 						return SettingsText.Instance.SettingsVideoLabel_Rectangle_1080p_9x16;
-					case 0:
+					case Settings.LiveViewRotationNone:
 					default:
 						return SettingsText.Instance.SettingsVideoLabel_Rectangle_1080p;
 				}
