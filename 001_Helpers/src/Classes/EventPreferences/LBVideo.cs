@@ -31,6 +31,6 @@ public class LBVideo
     [JsonProperty("video_size")]
     public string VideoSize { get; set; }
 
-    //STC-377 To save the original video without overlay
+    // Also saves the original video without the overlay.
     public bool SaveOriginalVideo { get; set; }
 }
