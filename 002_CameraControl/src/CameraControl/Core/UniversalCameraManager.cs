@@ -509,13 +509,9 @@ namespace CameraControl.Core
             // the removal handler and the stall watchdog can all race here.
             if (_drivers.TryRemove(id, out var driver))
             {
-                // The id is no longer a driver key, so the token is taken by id here rather than
+                // The id is no longer a driver key, so the loop is stopped by id here rather than
                 // resolved through StopLiveView.
-                if (_liveViewCancelTokens.TryRemove(id, out var lvCts))
-                {
-                    try { lvCts.Cancel(); } catch (ObjectDisposedException) { }
-                }
-                driver.StopLiveView();
+                StopLiveViewLoop(id, driver);
                 // Info is read before Dispose so the "disconnected" event still carries the
                 // camera's details.
                 var info = driver.GetCameraInfo();
@@ -996,17 +992,20 @@ namespace CameraControl.Core
             var targetId = ResolveCameraId(cameraId) ?? cameraId;
             if (string.IsNullOrWhiteSpace(targetId)) return;
 
-            if (_liveViewCancelTokens.TryRemove(targetId, out var cts))
+            _drivers.TryGetValue(targetId, out var driver);
+            StopLiveViewLoop(targetId, driver);
+        }
+
+        private void StopLiveViewLoop(string id, ICameraDriver? driver)
+        {
+            if (_liveViewCancelTokens.TryRemove(id, out var cts))
             {
                 // The loop thread disposes its own source when it exits, so Cancel can meet a
                 // disposed source here.
                 try { cts.Cancel(); } catch (ObjectDisposedException) { }
             }
 
-            if (_drivers.TryGetValue(targetId, out var driver))
-            {
-                driver.StopLiveView();
-            }
+            driver?.StopLiveView();
         }
 
         public async Task<CaptureResult> CapturePhotoAsync(string? cameraId, string outputPath, bool noAf = true, int timeoutMs = 15000)
